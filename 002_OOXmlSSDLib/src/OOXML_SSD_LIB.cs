@@ -231,6 +231,20 @@ namespace OOXML_SSD_LIB {
 	
 		}
 
+		//組込み表示形式（ID 0～163）の一覧を作成
+		private static void _InitializeStandardFormats()
+		{
+			documents[ m_curtDocID ].numStFormats = new List<NumberingFormat>();
+			for( int i = 0; i < 164; i++ )
+			{
+				string code = _GetNumberFormatCode( i );
+				if( code.Length > 0 )
+				{
+					documents[ m_curtDocID ].numStFormats.Add( new NumberingFormat() { NumberFormatId = ( uint )i, FormatCode = code } );
+				}
+			}
+		}
+
 
 		//フォントの1文字あたり幅（ポイント）
 		private static double _GetCharWidth( string FontName, double FontSize )
@@ -274,7 +288,7 @@ namespace OOXML_SSD_LIB {
 		{
 			double nRetVal = 0.0;
 			
-			if( m_DT[ ( int )m_curtDocID ].DefaultCharWidth <= 0 )
+			if( documents[ ( int )m_curtDocID ].DefaultCharWidth <= 0 )
 			{
 				return nRetVal;
 			}
@@ -285,7 +299,7 @@ namespace OOXML_SSD_LIB {
 			}
 
 
-			double dCharWidth = Math.Truncate( m_DT[ ( int )m_curtDocID ].DefaultCharWidth );	//[規定のフォント幅]
+			double dCharWidth = Math.Truncate( documents[ ( int )m_curtDocID ].DefaultCharWidth );	//[規定のフォント幅]
 			nRetVal = Math.Truncate( ( 256 * dWidth + Math.Truncate( 128 / dCharWidth ) ) / 256 * dCharWidth );	//幅（ピクセル
 
 			return nRetVal;
@@ -322,7 +336,7 @@ namespace OOXML_SSD_LIB {
 				//色IDに対応するテーマがないと落ちる
 				try
 				{
-					A.Color2Type theme = m_DT[ ( int )m_curtDocID ].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[ ( int )col.Theme.Value] as A.Color2Type;
+					A.Color2Type theme = documents[ ( int )m_curtDocID ].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[ ( int )col.Theme.Value] as A.Color2Type;
 					if( theme.RgbColorModelHex != null )
 					{
 						strColor = theme.RgbColorModelHex.Val;
@@ -368,6 +382,57 @@ namespace OOXML_SSD_LIB {
 				}
 			}
 			
+		}
+
+
+		//インデックス色（indexed）をARGB形式の文字列に変換（0=>不明なインデックス,1=>変換済み
+		private static int _GetIndexedColorValue( int index, ref string color )
+		{
+			int nRetVal = 0;
+			//SpreadsheetMLの既定パレット（RRGGBB）
+			string[] palette = {
+				"000000", "FFFFFF", "FF0000", "00FF00", "0000FF", "FFFF00", "FF00FF", "00FFFF",
+				"000000", "FFFFFF", "FF0000", "00FF00", "0000FF", "FFFF00", "FF00FF", "00FFFF",
+				"800000", "008000", "000080", "808000", "800080", "008080", "C0C0C0", "808080",
+				"9999FF", "993366", "FFFFCC", "CCFFFF", "660066", "FF8080", "0066CC", "CCCCFF",
+				"000080", "FF00FF", "FFFF00", "00FFFF", "800080", "800000", "008080", "0000FF",
+				"00CCFF", "CCFFFF", "CCFFCC", "FFFF99", "99CCFF", "FF99CC", "CC99FF", "FFCC99",
+				"3366FF", "33CCCC", "99CC00", "FFCC00", "FF9900", "FF6600", "666699", "969696",
+				"003366", "339966", "003300", "333300", "993300", "993366", "333399", "333333"
+			};
+
+			if( index == 64 || index == 65 )
+			{
+				//システムの前景色・背景色
+				System.Drawing.Color sysColor = ( index == 64 ) ? System.Drawing.SystemColors.WindowText : System.Drawing.SystemColors.Window;
+				color = sysColor.A.ToString("X02") + sysColor.R.ToString("X02") + sysColor.G.ToString("X02") + sysColor.B.ToString("X02");
+				return 1;
+			}
+
+			Stylesheet ss = _GetStylesheet( false );
+			if( ss != null && ss.Colors != null && ss.Colors.IndexedColors != null )
+			{
+				//ブック独自のパレット
+				int i = 0;
+				foreach( RgbColor rgb in ss.Colors.IndexedColors.Elements<RgbColor>() )
+				{
+					if( i == index && rgb.Rgb != null )
+					{
+						color = rgb.Rgb.Value;
+						nRetVal = 1;
+						break;
+					}
+					i++;
+				}
+				return nRetVal;
+			}
+
+			if( index >= 0 && index < palette.Length )
+			{
+				color = "FF" + palette[ index ];
+				nRetVal = 1;
+			}
+			return nRetVal;
 		}
 
 

@@ -260,6 +260,25 @@ namespace OOXML_SSD_LIB
             ret = ss.CellFormats.Elements<CellFormat>().ElementAt(idx);
             return ret;
         }
+
+        /// <summary>
+        /// セルのFillを取得します。
+        /// </summary>
+        /// <param name="cell">対象となるセルのCellオブジェクト</param>
+        /// <param name="cellFormat">セルのCellFormat</param>
+        /// <returns>Fillを返します。</returns>
+        private static Fill _GetFillData(Cell cell, CellFormat cellFormat)
+        {
+            Fill ret = null;
+            Stylesheet ss = _GetStylesheet(false);
+            if (ss == null || ss.Fills == null) return ret;
+            int idx = 0;
+            if (cellFormat.FillId != null) idx = (int)cellFormat.FillId.Value;
+            if (idx >= ss.Fills.Elements<Fill>().Count()) return ret;
+            ret = ss.Fills.Elements<Fill>().ElementAt(idx);
+            return ret;
+        }
+
         private static int _AddFill(Fill inFill)
         {
             int ret = -1;

@@ -1807,6 +1807,45 @@ namespace OOXML_WPD_LIB
     }
 
     /// <summary>
+    /// 画像の置き換え処理("w:p"専用)
+    /// </summary>
+    /// <param name="ImageName">置き換え画像の指定用の文字列  ※ChkFlagで使用方法が変わります</param>
+    /// <param name="FilePath">置き換え画像ファイルのパス</param>
+    /// <param name="Type">0:そのまま置換/1:画像サイズチェックのみ/2:置き換え画像のアスペクト比を置き換え前の画像に合わせる</param>
+    /// <param name="ChkFlag">画像を判別するチェックフラグ　1:指定番の画像/2:図形ID・名前がパラメータに渡した文字列と一致する画像/3:代替テキストがパラメータに渡した文字列と一致する画像/4:指定番の画像/-99:置き換え対象IDの参照数の確認</param>
+    /// <param name="SerialNo">指定番の画像の置き換え</param>
+    /// <param name="paragraph">参照元の段落</param>
+    /// <returns>診断結果(0:置き換えなし / 1:置き換えあり)</returns>
+    private static int _SubstitutionOfImage_wParagraph(string ImageName, string FilePath, int Type, int ChkFlag, int SerialNo, DocumentFormat.OpenXml.Wordprocessing.Paragraph paragraph)
+    {
+      int ret = 0;
+      if (1 <= ChkFlag && ChkFlag <= 4 && m_SubstitutionOfImageflg == true) return 1;   // 既に置き換えているのでスルーへ
+      if (ChkFlag == -99 && m_SubstitutionOfImageCnt >= 2) return 1;   // 画像が2個以上置き換えされてて置き換え対象IDが未定なのでスルーへ
+      if (paragraph == null)
+        return ret;
+
+      foreach (DocumentFormat.OpenXml.Wordprocessing.Run run in ((DocumentFormat.OpenXml.OpenXmlElement)paragraph).Elements<DocumentFormat.OpenXml.Wordprocessing.Run>())
+      {
+        foreach (object childObj in ((DocumentFormat.OpenXml.OpenXmlElement)run).Elements())
+        {
+          if (childObj is DocumentFormat.OpenXml.Wordprocessing.Drawing)
+          {
+            ret = _SubstitutionOfImage_wDrawing(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Wordprocessing.Drawing)childObj);
+          }
+          else if (childObj is DocumentFormat.OpenXml.Wordprocessing.Picture)
+          {
+            ret = _SubstitutionOfImage_wPicture(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Wordprocessing.Picture)childObj);
+          }
+          if (ChkFlag != -99 && ret == 1)
+            break;
+        }
+        if (ChkFlag != -99 && ret == 1)
+          break;
+      }
+      return ret;
+    }
+
+    /// <summary>
     /// 画像の置き換え関数下請
     /// </summary>
     /// <param name="ImageName">置き換え画像の指定用の文字列  ※ChkFlagで使用方法が変わります</param>

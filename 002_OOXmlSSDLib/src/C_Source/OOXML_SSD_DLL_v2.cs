@@ -6,7 +6,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using x = DocumentFormat.OpenXml.Spreadsheet;
 using A = DocumentFormat.OpenXml.Drawing;
-using xdr = DocumentFormat.OpenXml.Drawings.Spreadsheet;
+using xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
 
 namespace OOXML_SSD_LIB
 {
@@ -186,7 +186,7 @@ namespace OOXML_SSD_LIB
 
                     if (documents[m_curtDocID].workbookPart.Workbook.CalculationProperties != null)
                     {
-                        documents[m_curtDocID].workbookPart.Workbook.CalculationProperties.RecalculateOnSave = false;    // 关闭保存时自动更新单元格计算公式的操作
+                        documents[m_curtDocID].workbookPart.Workbook.CalculationProperties.CalculationOnSave = false;    // 关闭保存时自动更新单元格计算公式的操作
 
                         documents[m_curtDocID].workbookPart.Workbook.CalculationProperties.FullCalculationOnLoad = true;
                         documents[m_curtDocID].workbookPart.Workbook.CalculationProperties.ForceFullCalculation = true;
@@ -198,7 +198,7 @@ namespace OOXML_SSD_LIB
                         {
                             cProp.FullCalculationOnLoad = true;
                             cProp.ForceFullCalculation = true;
-                            cProp.RecalculateOnSave = false;    // 关闭保存时自动更新单元格计算公式的操作
+                            cProp.CalculationOnSave = false;    // 关闭保存时自动更新单元格计算公式的操作
 
                             documents[m_curtDocID].workbookPart.Workbook.Append(cProp);
                         }
@@ -279,7 +279,7 @@ namespace OOXML_SSD_LIB
             {
                 return;
             }
-            x.Stylesheet cssp = this._GetStylesheet(true);
+            x.Stylesheet cssp = _GetStylesheet(true);
             if (cssp == null)
             {
                 return;
@@ -459,7 +459,7 @@ namespace OOXML_SSD_LIB
                 int tablePartCount = srcWorksheetPart.GetPartsCountOfType<TableDefinitionPart>();
                 if (tablePartCount != 0)
                 {
-                    this._AppendWorkSheet_FixupTableParts(importedWorksheetPart, tablePartCount);
+                    _AppendWorkSheet_FixupTableParts(importedWorksheetPart, tablePartCount);
                 }
 
                 _AppendWorkSheet_CleanView(importedWorksheetPart);

@@ -45,7 +45,7 @@ namespace OOXML_SSD_LIB
                 {
                     if (ExcelCellFormat.FillId != null)
                     {
-                        nVal = (int)ExcelCellFormat.FillId;
+                        nVal = (int)ExcelCellFormat.FillId.Value;
                     }
                     fillResult = _GetFillData(ExcelCell, ExcelCellFormat);
                     if (fillResult != null)
@@ -235,7 +235,7 @@ namespace OOXML_SSD_LIB
             {
                 return 0;
             }
-            Cell Cell = _InsertCellInWorksheet(_GetColumnName(colIndex), rowIndex);
+            Cell Cell = _InsertCellInWorksheet(_GetColumnName(colIndex), rowIndex, -1);
             if (Cell == null)
             {
                 return 0;

@@ -454,6 +454,24 @@ namespace OOXML_SSD_LIB
     }
 
     //----------------------------------------------------------------
+    //@param	c1, c2 : The colors to compare.
+    //@return	true:the same auto, indexed, rgb, theme and tint, false:different
+    private static bool _CompareColor(Color c1, Color c2)
+    {
+      if (c1 == null || c2 == null)
+        return (c1 == null && c2 == null);
+
+      object[] v1 = { c1.Auto?.Value, c1.Indexed?.Value, c1.Rgb?.Value, c1.Theme?.Value, c1.Tint?.Value };
+      object[] v2 = { c2.Auto?.Value, c2.Indexed?.Value, c2.Rgb?.Value, c2.Theme?.Value, c2.Tint?.Value };
+      for (int n=0 ; n<v1.Length ; n++)
+      {
+        if (!object.Equals(v1[n], v2[n]))
+          return false;
+      }
+      return true;
+    }
+
+    //----------------------------------------------------------------
     //@param	NumberFormatId : The number format id that you add for styles.
     //@param	FormatCode : The number format code that you add for styles.
     //@return	success:the number format id added, fail:-1
