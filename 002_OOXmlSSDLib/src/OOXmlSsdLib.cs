@@ -273,34 +273,34 @@ namespace OOXML_SSD_LIB
                     if (srcCellFormat.ApplyNumberFormat != null) bApplyNumFormat = srcCellFormat.ApplyNumberFormat.Value;
                                          
                     // Font
-                    if (srcCellFormat.FontId >= 0)
+                    if (srcCellFormat.FontId != null)
                     {
                       if (bApplyFont)
                       {
-                        srcFont = srcStyles.Fonts.Elements<Font>().ElementAt(int.Parse(srcCellFormat.FontId));
+                        srcFont = (Font)srcStyles.Fonts.Elements<Font>().ElementAt(int.Parse(srcCellFormat.FontId)).CloneNode(true);
                       }
                     }
 
                     // Fill
-                    if (srcCellFormat.FillId >= 0)
+                    if (srcCellFormat.FillId != null)
                     {
                       if (bApplyFill)
                       {
-                        srcFill = srcStyles.Fills.Elements<Fill>().ElementAt(int.Parse(srcCellFormat.FillId));
+                        srcFill = (Fill)srcStyles.Fills.Elements<Fill>().ElementAt(int.Parse(srcCellFormat.FillId)).CloneNode(true);
                       }
                     }
 
                     // Border
-                    if (srcCellFormat.BorderId >= 0)
+                    if (srcCellFormat.BorderId != null)
                     {
                       if (bApplyBorder)
                       {
-                        srcBorder = srcStyles.Borders.Elements<Border>().ElementAt(int.Parse(srcCellFormat.BorderId));
+                        srcBorder = (Border)srcStyles.Borders.Elements<Border>().ElementAt(int.Parse(srcCellFormat.BorderId)).CloneNode(true);
                       }
                     }
 
                     // NumFormat
-                    if (srcCellFormat.NumberFormatId >= 0)
+                    if (srcCellFormat.NumberFormatId != null)
                     {
                       if (bApplyNumFormat)
                       {
