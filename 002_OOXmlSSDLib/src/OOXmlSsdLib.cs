@@ -574,7 +574,7 @@ namespace OOXML_SSD_LIB
         }
       }
 
-      documents[m_curtDocID].workbookPart.Workbook.Save();
+      if (documents[m_curtDocID].Document.FileOpenAccess != FileAccess.Read) documents[m_curtDocID].workbookPart.Workbook.Save();
 
       foreach (Sheet sh in documents[m_curtDocID].workbookPart.Workbook.Descendants<Sheet>())
       {
@@ -619,7 +619,7 @@ namespace OOXML_SSD_LIB
 
       documents[m_curtDocID].worksheetPart = (WorksheetPart)documents[m_curtDocID].workbookPart.GetPartById(sheet.Id);
       documents[m_curtDocID].curtSheetID = sheet.SheetId;
-      documents[m_curtDocID].workbookPart.Workbook.Save();
+      if (documents[m_curtDocID].Document.FileOpenAccess != FileAccess.Read) documents[m_curtDocID].workbookPart.Workbook.Save();
 
       return documents[m_curtDocID].curtSheetID;
     }
