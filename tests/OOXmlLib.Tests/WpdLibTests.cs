@@ -1,0 +1,197 @@
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using OOXML_WPD_LIB;
+using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
+using A = DocumentFormat.OpenXml.Drawing;
+
+public class WpdLibTests
+{
+    static string CellText(string path, int table, int row, int col)
+    {
+        using (var doc = WordprocessingDocument.Open(path, false))
+            return doc.MainDocumentPart.Document.Body.Elements<W.Table>().ElementAt(table - 1)
+                .Elements<W.TableRow>().ElementAt(row - 1).Elements<W.TableCell>().ElementAt(col - 1).InnerText;
+    }
+
+    [Fact]
+    public void W1_CreateOpenSaveClose()
+    {
+        string dir = Make.Dir();
+        var lib = new OOXmlWpdLib();
+        Assert.Equal(1, lib.Create(Path.Combine(dir, "new.docx")));
+        Assert.Equal(1, lib.UpdateSave());
+        lib.Close();
+        Assert.Equal(1, lib.Open(Path.Combine(dir, "new.docx"), false));
+        Assert.Equal(0, lib.GetTableCount());
+        lib.Close();
+
+        string path = Path.Combine(dir, "t.docx");
+        Make.Docx(path, new[] { new W.Table(Make.Row("old")) });
+        Assert.Equal(1, lib.Open(path, true));
+        Assert.Equal(1, lib.SetStringValue(1, 1, "new"));
+        Assert.Equal(1, lib.UpdateSave());
+        lib.Close();
+        Assert.Equal("new", CellText(path, 1, 1, 1));
+
+        Assert.Equal(0, lib.Open(Path.Combine(dir, "missing.docx"), true));
+    }
+
+    [Fact]
+    public void W2_Tables()
+    {
+        string path = Path.Combine(Make.Dir(), "t.docx");
+        Make.Docx(path, new[] { new W.Table(Make.Row("a"), Make.Row("b")), new W.Table(Make.Row("c"), Make.Row("d"), Make.Row("e")) });
+        var lib = new OOXmlWpdLib();
+        Assert.Equal(1, lib.Open(path, false));
+        Assert.Equal(2, lib.GetTableCount());
+        Assert.Equal(2, lib.GetRowCount());
+        Assert.Equal(1, lib.SelectTable(2));
+        Assert.Equal(3, lib.GetRowCount());
+        Assert.Equal(0, lib.SelectTable(3));
+        Assert.Equal(3, lib.GetRowCount());
+        lib.Close();
+    }
+
+    [Fact]
+    public void W3_CellText()
+    {
+        string path = Path.Combine(Make.Dir(), "t.docx");
+        Make.Docx(path, new[] { new W.Table(Make.Row("a")), new W.Table(Make.Row("b", "c"), Make.Row("d", "e")) });
+        var lib = new OOXmlWpdLib();
+        lib.Open(path, true);
+        lib.SelectTable(2);
+        Assert.Equal(1, lib.SetStringValue(2, 2, "written"));
+        Assert.Equal(0, lib.SetStringValue(3, 2, "past the cells"));
+        lib.UpdateSave();
+        lib.Close();
+        Assert.Equal("written", CellText(path, 2, 2, 2));
+        Assert.Equal("d", CellText(path, 2, 2, 1));
+    }
+
+    static W.TableRow FieldRow(string text, string instr)
+    {
+        var row = Make.Row(text);
+        row.Descendants<W.Paragraph>().First().Append(new W.Run(new W.FieldCode(instr)));
+        return row;
+    }
+
+    static string Field(string path, int row)
+    {
+        using (var doc = WordprocessingDocument.Open(path, false))
+            return doc.MainDocumentPart.Document.Body.Elements<W.Table>().First()
+                .Elements<W.TableRow>().ElementAt(row - 1).Descendants<W.FieldCode>().First().Text;
+    }
+
+    [Fact]
+    public void W4_InsertCopiedRow()
+    {
+        string path = Path.Combine(Make.Dir(), "t.docx");
+        Make.Docx(path, new[] { new W.Table(Make.Row("first"), Make.Row("second"), FieldRow("sum", " =A2+B3 ")) });
+        var lib = new OOXmlWpdLib();
+        lib.Open(path, true);
+        Assert.Equal(1, OOXmlWpdLib.InsertRow(2, 1));
+        Assert.Equal(0, OOXmlWpdLib.InsertRow(2, 9));
+        Assert.Equal(4, lib.GetRowCount());
+        lib.UpdateSave();
+        lib.Close();
+        Assert.Equal("first", CellText(path, 1, 2, 1));
+        Assert.Equal("second", CellText(path, 1, 3, 1));
+        Assert.Equal(" =A3+B4 ", Field(path, 4));
+    }
+
+    [Fact]
+    public void W4_FormulaRowsFollowTheInsert()
+    {
+        // the copy's own row becomes the new row; rows above the insert point stay
+        string path = Path.Combine(Make.Dir(), "t.docx");
+        Make.Docx(path, new[] { new W.Table(Make.Row("head"), FieldRow("a", " =A1*B2+C3 "), Make.Row("tail")) });
+        var lib = new OOXmlWpdLib();
+        lib.Open(path, true);
+        Assert.Equal(1, OOXmlWpdLib.InsertRow(4, 2));
+        lib.UpdateSave();
+        lib.Close();
+        Assert.Equal(" =A1*B2+C3 ", Field(path, 2));
+        Assert.Equal(" =A3*B4+C5 ", Field(path, 4));
+    }
+
+    static string[] Pictures(string path, out string[] partIds, out long[] cx, out long[] cy, out int imageParts)
+    {
+        using (var doc = WordprocessingDocument.Open(path, false))
+        {
+            var main = doc.MainDocumentPart;
+            var blips = main.Document.Descendants<A.Blip>().ToList();
+            partIds = blips.Select(b => b.Embed.Value).ToArray();
+            cx = main.Document.Descendants<A.Extents>().Select(e => e.Cx.Value).ToArray();
+            cy = main.Document.Descendants<A.Extents>().Select(e => e.Cy.Value).ToArray();
+            imageParts = main.ImageParts.Count();
+            return blips.Select(b =>
+            {
+                using (var ms = new MemoryStream())
+                using (var s = main.GetPartById(b.Embed.Value).GetStream())
+                {
+                    s.CopyTo(ms);
+                    return System.Convert.ToBase64String(ms.ToArray());
+                }
+            }).ToArray();
+        }
+    }
+
+    [Theory]
+    [InlineData(1, "", 2)]
+    [InlineData(2, "Picture 2", -1)]
+    [InlineData(3, "alt 2", -1)]
+    public void W5_ReplacePicture(int chkFlag, string name, int serialNo)
+    {
+        string dir = Make.Dir();
+        string path = Path.Combine(dir, "p.docx");
+        string old1 = Make.Png(dir, "old1.png", 10, 10), old2 = Make.Png(dir, "old2.png", 12, 12);
+        string img = Make.Png(dir, "new.png", 40, 20);
+        Make.Docx(path, new W.Table[0], old1, old2);
+        var lib = new OOXmlWpdLib();
+        lib.Open(path, true);
+        Assert.Equal(1, OOXmlWpdLib.SubstitutionOfImage(name, img, 2, chkFlag, serialNo));
+        lib.Close();
+
+        string[] ids; long[] cx, cy; int parts;
+        string[] data = Pictures(path, out ids, out cx, out cy, out parts);
+        Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(old1)), data[0]);
+        Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(img)), data[1]);
+        Assert.Equal(2, parts);
+        Assert.Equal(990000, cx[1]);
+        Assert.Equal(495000, cy[1]);
+        Assert.Equal(cy[0], cx[0]);
+
+        lib.Open(path, true);
+        Assert.Equal(0, OOXmlWpdLib.SubstitutionOfImage("", img, 1, 5, 1));
+        lib.Close();
+    }
+
+    [Fact]
+    public void W5_SharedImageStaysForItsOtherUse()
+    {
+        string dir = Make.Dir();
+        string path = Path.Combine(dir, "p.docx");
+        string old = Make.Png(dir, "old.png", 10, 10), img = Make.Png(dir, "new.png", 20, 20);
+        Make.Docx(path, new W.Table[0], old, old);
+        // point both pictures at the first image part
+        using (var doc = WordprocessingDocument.Open(path, true))
+        {
+            var blips = doc.MainDocumentPart.Document.Descendants<A.Blip>().ToList();
+            var unused = doc.MainDocumentPart.GetPartById(blips[1].Embed.Value);
+            blips[1].Embed = blips[0].Embed.Value;
+            doc.MainDocumentPart.DeletePart(unused);
+        }
+        var lib = new OOXmlWpdLib();
+        lib.Open(path, true);
+        Assert.Equal(1, OOXmlWpdLib.SubstitutionOfImage("", img, 1, 1, 1));
+        lib.Close();
+
+        string[] ids; long[] cx, cy; int parts;
+        string[] data = Pictures(path, out ids, out cx, out cy, out parts);
+        Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(img)), data[0]);
+        Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(old)), data[1]);
+        Assert.Equal(2, parts);
+    }
+}
