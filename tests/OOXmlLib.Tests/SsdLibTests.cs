@@ -242,7 +242,8 @@ public class SsdLibTests
         Assert.Equal(0, type);
 
         int color = lib.AddColor("FF123456");
-        Assert.True(color >= 0);
+        Assert.Equal(color, lib.AddColor("FF123456"));
+        Assert.Equal(color + 1, lib.AddColor("FF654321"));
         lib.Close();
     }
 

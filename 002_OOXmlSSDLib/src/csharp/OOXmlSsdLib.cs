@@ -476,7 +476,7 @@ namespace OOXML_SSD_LIB
                     {
                         colors.Append(addData);
 
-                        newColorIndex = colors.ChildElements.Count;
+                        newColorIndex = colors.ChildElements.Count - 1;
 
                         stylesheet.Save();
                     }
