@@ -116,13 +116,12 @@ public class WpdLibTests
         Assert.Equal(" =A3*B4+C5 ", Field(path, 4));
     }
 
-    static string[] Pictures(string path, out string[] partIds, out long[] cx, out long[] cy, out int imageParts)
+    static string[] Pictures(string path, out long[] cx, out long[] cy, out int imageParts)
     {
         using (var doc = WordprocessingDocument.Open(path, false))
         {
             var main = doc.MainDocumentPart;
             var blips = main.Document.Descendants<A.Blip>().ToList();
-            partIds = blips.Select(b => b.Embed.Value).ToArray();
             cx = main.Document.Descendants<A.Extents>().Select(e => e.Cx.Value).ToArray();
             cy = main.Document.Descendants<A.Extents>().Select(e => e.Cy.Value).ToArray();
             imageParts = main.ImageParts.Count();
@@ -154,8 +153,8 @@ public class WpdLibTests
         Assert.Equal(1, OOXmlWpdLib.SubstitutionOfImage(name, img, 2, chkFlag, serialNo));
         lib.Close();
 
-        string[] ids; long[] cx, cy; int parts;
-        string[] data = Pictures(path, out ids, out cx, out cy, out parts);
+        long[] cx, cy; int parts;
+        string[] data = Pictures(path, out cx, out cy, out parts);
         Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(old1)), data[0]);
         Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(img)), data[1]);
         Assert.Equal(2, parts);
@@ -188,8 +187,8 @@ public class WpdLibTests
         Assert.Equal(1, OOXmlWpdLib.SubstitutionOfImage("", img, 1, 1, 1));
         lib.Close();
 
-        string[] ids; long[] cx, cy; int parts;
-        string[] data = Pictures(path, out ids, out cx, out cy, out parts);
+        long[] cx, cy; int parts;
+        string[] data = Pictures(path, out cx, out cy, out parts);
         Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(img)), data[0]);
         Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(old)), data[1]);
         Assert.Equal(2, parts);
