@@ -336,7 +336,7 @@ namespace OOXML_SSD_LIB {
 				//色IDに対応するテーマがないと落ちる
 				try
 				{
-					A.Color2Type theme = documents[ ( int )m_curtDocID ].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[ ( int )col.Theme.Value] as A.Color2Type;
+					A.Color2Type theme = documents[ ( int )m_curtDocID ].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[ _GetThemeColorIndex( col.Theme.Value ) ] as A.Color2Type;
 					if( theme.RgbColorModelHex != null )
 					{
 						strColor = theme.RgbColorModelHex.Val;
@@ -382,6 +382,13 @@ namespace OOXML_SSD_LIB {
 				}
 			}
 			
+		}
+
+
+		//テーマの色番号（0=>lt1,1=>dk1,2=>lt2,3=>dk2,...）をcolorSchemeの並び（dk1,lt1,dk2,lt2,...）の位置に変換
+		private static int _GetThemeColorIndex( uint theme )
+		{
+			return ( theme < 4 ) ? ( int )( theme ^ 1 ) : ( int )theme;
 		}
 
 

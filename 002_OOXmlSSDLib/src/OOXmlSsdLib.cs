@@ -149,7 +149,7 @@ namespace OOXML_SSD_LIB
 
           bool bSheetEdited = false;  // if true need save
 
-          Worksheet worksheet = documents[m_curtDocID].worksheetPart.Worksheet;
+          Worksheet worksheet = srcWSP.Worksheet;
           SheetData srcSheetData = worksheet.GetFirstChild<SheetData>();
           Columns srcCols = worksheet.Elements<Columns>().FirstOrDefault();
 
@@ -250,7 +250,7 @@ namespace OOXML_SSD_LIB
 
               if (ColumnIdx[iStyleIdx] >= 1 && RowIdx[iStyleIdx] >= 1) 
               {
-                srcCell = _GetCell(_GetColumnName(ColumnIdx[iStyleIdx]),  RowIdx[iStyleIdx]);
+                srcCell = worksheet.Descendants<Cell>().Where(c => c.CellReference == _GetColumnName(ColumnIdx[iStyleIdx]) + RowIdx[iStyleIdx].ToString()).FirstOrDefault();
               }
 
               if (StyleIdx[iStyleIdx] > 0)
@@ -522,6 +522,8 @@ namespace OOXML_SSD_LIB
       catch
       {
         iRtn = 0;
+        m_curtDocID = 1;
+        Close();
       }
       m_curtDocID = 0;
 
@@ -603,9 +605,9 @@ namespace OOXML_SSD_LIB
           }
 
 
-          if (oSV.TabSelected != null)
+          if (oSV.TabSelected != null || sh == sheet)
           {
-            if (oSV.WorkbookViewId == iIndexOfSheetToUse)
+            if (sh == sheet)
             {
               oSV.TabSelected = true;
             }

@@ -1,6 +1,8 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using OOXML_SSD_LIB;
@@ -59,7 +61,8 @@ public class SsdLibTests
     [Fact]
     public void X2_Worksheets()
     {
-        var lib = New(Path.Combine(Make.Dir(), "b.xlsx"));
+        string path = Path.Combine(Make.Dir(), "b.xlsx");
+        var lib = New(path);
         Assert.Equal(1, lib.AddWorksheet("Data"));
         Assert.Equal(2, lib.GetWorkSheetCount());
         string name = "";
@@ -75,7 +78,27 @@ public class SsdLibTests
         Assert.Equal(1, lib.GetWorkSeetName(1, ref name));
         Assert.Equal("Data", name);
         Assert.Equal(0, lib.GetWorkSeetName(0, ref name));
-        lib.Close();
+        Save(lib);
+        Assert.Equal(new[] { false, true }, Tabs(path, false));
+
+        Tabs(path, true);   // views without tabSelected, as for the sheets not selected
+        lib.Open(path, true);
+        Assert.Equal(1u, lib.SelectWorkSheet("Data"));
+        Save(lib);
+        Assert.Equal(new[] { true, false }, Tabs(path, false));
+    }
+
+    // each sheet's tabSelected (absent is false); with clear, removes them
+    static bool[] Tabs(string path, bool clear)
+    {
+        using (var doc = SpreadsheetDocument.Open(path, clear))
+        {
+            var views = doc.WorkbookPart.Workbook.Descendants<S.Sheet>()
+                .Select(s => ((WorksheetPart)doc.WorkbookPart.GetPartById(s.Id)).Worksheet.Descendants<S.SheetView>().Single()).ToList();
+            bool[] tabs = views.Select(v => v.TabSelected?.Value ?? false).ToArray();
+            if (clear) views.ForEach(v => v.TabSelected = null);
+            return tabs;
+        }
     }
 
     [Fact]
@@ -84,13 +107,33 @@ public class SsdLibTests
         string path = Path.Combine(Make.Dir(), "b.xlsx");
         var lib = New(path);
         lib.AddWorksheet("Other");
+        Save(lib);
+        using (var doc = SpreadsheetDocument.Open(path, true))
+        {
+            var sheet = doc.WorkbookPart.WorksheetParts.First();
+            var part = sheet.AddNewPart<TableDefinitionPart>();
+            part.Table = new S.Table(new S.TableColumns(new S.TableColumn { Id = 1U, Name = "A" }, new S.TableColumn { Id = 2U, Name = "B" }) { Count = 2U })
+                { Id = 1U, Name = "Table1", DisplayName = "Table1", Reference = "A1:B1" };
+            sheet.Worksheet.Append(new S.TableParts(new S.TablePart { Id = sheet.GetIdOfPart(part) }) { Count = 1U });
+        }
+
+        lib.Open(path, true);
         Assert.Equal(1, lib.AppendWorkSheet("Copy", "Data"));
         string name = "";
         lib.GetCurrentWorkSeetName(ref name);
         Assert.Equal("Copy", name);
         Assert.Equal("text", Value(lib, 1, 1));
         Assert.Equal("2.5", Value(lib, 2, 1));
+        Assert.Equal(1, lib.AppendWorkSheet("Copy", "Data"));
         Save(lib);
+
+        using (var doc = SpreadsheetDocument.Open(path, false))
+        {
+            var tables = doc.WorkbookPart.WorksheetParts.SelectMany(w => w.TableDefinitionParts).Select(t => t.Table).ToList();
+            Assert.Equal(3, tables.Select(t => t.Id.Value).Distinct().Count());
+            Assert.Equal(3, tables.Select(t => t.DisplayName.Value).Distinct().Count());
+            Assert.All(tables, t => Assert.True(char.IsLetter(t.DisplayName.Value[0]) && t.Name.Value == t.DisplayName.Value));
+        }
     }
 
     [Fact]
@@ -103,6 +146,9 @@ public class SsdLibTests
         lib = New(Path.Combine(dir, "src.xlsx"));
         Assert.Equal(1, lib.SetFont(1, 1, Font, 14, "FFFF0000", true, false));
         Assert.Equal(1, lib.SetFill(2, 1, 1, "FF00FF00"));
+        lib.AddWorksheet("Other");
+        Assert.Equal(0, lib.AppendWorkSheetToFile(other, "", "Missing"));
+        File.Open(other, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         Assert.Equal(1, lib.AppendWorkSheetToFile(other, "", "Data"));
         Save(lib);
 
@@ -131,7 +177,20 @@ public class SsdLibTests
         Assert.Equal("2.5", Value(lib, 2, 1));
         Assert.Equal("line 1\nline 2", Value(lib, 1, 2));
         Assert.Equal(1, lib.GetValueType(2, 1));
+        Assert.Equal(2, lib.GetValueType(1, 1));
         Assert.Equal(0, lib.GetValueType(3, 3));
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        try
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            lib.SetValue(2, 3, 1.25, 1, -1);
+            Assert.Equal("2,5", Value(lib, 2, 1));
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
+        Assert.Equal("1.25", Value(lib, 2, 3));
         int col = 0, row = 0;
         Assert.Equal(1, OOXmlSsdLib.CellPosConversion("AB12", ref col, ref row));
         Assert.Equal(new[] { 28, 12 }, new[] { col, row });
@@ -188,19 +247,19 @@ public class SsdLibTests
     public void X8_Borders()
     {
         var lib = New(Path.Combine(Make.Dir(), "b.xlsx"));
-        int index = lib.AddBorder(12, "FFFF0000", 8, "FF00FF00", 9, "FF0000FF", 0, "", 1, "FF123456", 0, "");
+        int index = lib.AddBorder(12, "FFFF0000", 8, "FF00FF00", 9, "FF0000FF", 13, "FF111111", 1, "FF123456", 0, "");
         Assert.True(index > 0);
-        Assert.Equal(index, lib.AddBorder(12, "FFFF0000", 8, "FF00FF00", 9, "FF0000FF", 0, "", 1, "FF123456", 0, ""));
-        Assert.NotEqual(index, lib.AddBorder(12, "FF000000", 8, "FF00FF00", 9, "FF0000FF", 0, "", 1, "FF123456", 0, ""));
+        Assert.Equal(index, lib.AddBorder(12, "FFFF0000", 8, "FF00FF00", 9, "FF0000FF", 13, "FF111111", 1, "FF123456", 0, ""));
+        Assert.NotEqual(index, lib.AddBorder(12, "FF000000", 8, "FF00FF00", 9, "FF0000FF", 13, "FF111111", 1, "FF123456", 0, ""));
 
-        Assert.Equal(1, lib.SetBorder(1, 1, 12, "FFFF0000", 8, "FF00FF00", 9, "FF0000FF", 0, "", 1, "FF123456", 0, ""));
+        Assert.Equal(1, lib.SetBorder(1, 1, 12, "FFFF0000", 8, "FF00FF00", 9, "FF0000FF", 13, "FF111111", 1, "FF123456", 0, ""));
         int top = 0, bottom = 0, left = 0, right = 0, down = 0, up = 0;
         string topC = "", bottomC = "", leftC = "", rightC = "", downC = "", upC = "";
         Assert.Equal(1, lib.GetBorder(1, 1, ref top, ref topC, ref bottom, ref bottomC, ref left, ref leftC,
             ref right, ref rightC, ref down, ref downC, ref up, ref upC));
-        Assert.Equal(new[] { (int)S.BorderStyleValues.Medium, (int)S.BorderStyleValues.Double, (int)S.BorderStyleValues.Hair, 0, (int)S.BorderStyleValues.Dashed, 0 },
+        Assert.Equal(new[] { (int)S.BorderStyleValues.Medium, (int)S.BorderStyleValues.Double, (int)S.BorderStyleValues.Hair, (int)S.BorderStyleValues.Thin, (int)S.BorderStyleValues.Dashed, 0 },
             new[] { top, bottom, left, right, down, up });
-        Assert.Equal(new[] { "FFFF0000", "FF00FF00", "FF0000FF", "000000", "FF123456", "000000" },
+        Assert.Equal(new[] { "FFFF0000", "FF00FF00", "FF0000FF", "FF111111", "FF123456", "000000" },
             new[] { topC, bottomC, leftC, rightC, downC, upC });
         lib.Close();
     }
@@ -245,11 +304,28 @@ public class SsdLibTests
         Assert.Equal(color, lib.AddColor("FF123456"));
         Assert.Equal(color + 1, lib.AddColor("FF654321"));
         lib.Close();
+
+        string bare = Path.Combine(Make.Dir(), "bare.xlsx");
+        using (var doc = SpreadsheetDocument.Create(bare, SpreadsheetDocumentType.Workbook))
+        {
+            var book = doc.AddWorkbookPart();
+            var sheet = book.AddNewPart<WorksheetPart>();
+            sheet.Worksheet = new S.Worksheet(new S.SheetData());
+            book.Workbook = new S.Workbook(new S.Sheets(new S.Sheet { Name = "Sheet1", SheetId = 1U, Id = book.GetIdOfPart(sheet) }));
+        }
+        Assert.Equal(1, lib.Open(bare, true));
+        lib.SetValue(1, 1, "plain", 0, -1);
+        string name = "", rgb = ""; double size = 0; bool bold = false, italic = false;
+        Assert.Equal(0, lib.GetFont(1, 1, ref name, ref size, ref rgb, ref bold, ref italic));
+        Assert.Equal(1, lib.SetFill(1, 1, 1, "FFFF0000"));
+        Assert.Equal(1, OOXmlSsdLib.GetFill(1, 1, ref type, ref back));
+        Assert.Equal(new object[] { 1, "FFFF0000" }, new object[] { type, back });
+        lib.Close();
     }
 
-    // Font, border and fill colours given by index, read back as RGB: default palette, then the workbook's own.
+    // Font, border and fill colours given by index, read back as RGB: default palette, the workbook's own, then a theme colour.
     [Fact]
-    public void X7_X8_X10_IndexedColours()
+    public void X7_X8_X10_IndexedAndThemeColours()
     {
         string path = Path.Combine(Make.Dir(), "b.xlsx");
         var lib = New(path);
@@ -257,15 +333,25 @@ public class SsdLibTests
         lib.SetBorder(1, 1, 12, "FF000000", 0, "", 0, "", 0, "", 0, "", 0, "");
         lib.SetFill(1, 1, 1, "FF000000");
         Save(lib);
-        for (int pass = 0; pass < 2; pass++)
+        for (int pass = 0; pass < 3; pass++)
         {
             using (var doc = SpreadsheetDocument.Open(path, true))
             {
                 var styles = doc.WorkbookPart.WorkbookStylesPart.Stylesheet;
-                foreach (var c in styles.Descendants<S.ColorType>().Where(c => c.Rgb != null))
+                foreach (var c in styles.Descendants<S.ColorType>().Where(c => c.Rgb != null || c.Indexed != null))
                 {
                     c.Rgb = null;
-                    c.Indexed = 10;
+                    c.Indexed = pass < 2 ? (UInt32Value)10U : null;
+                    c.Theme = pass < 2 ? null : (UInt32Value)2U;   // lt2, the scheme's fourth colour
+                }
+                if (pass == 2)
+                {
+                    doc.WorkbookPart.AddNewPart<ThemePart>().Theme = new DocumentFormat.OpenXml.Drawing.Theme(new DocumentFormat.OpenXml.Drawing.ThemeElements(
+                        new DocumentFormat.OpenXml.Drawing.ColorScheme(
+                            new DocumentFormat.OpenXml.Drawing.Dark1Color(new DocumentFormat.OpenXml.Drawing.RgbColorModelHex { Val = "111111" }),
+                            new DocumentFormat.OpenXml.Drawing.Light1Color(new DocumentFormat.OpenXml.Drawing.RgbColorModelHex { Val = "222222" }),
+                            new DocumentFormat.OpenXml.Drawing.Dark2Color(new DocumentFormat.OpenXml.Drawing.RgbColorModelHex { Val = "333333" }),
+                            new DocumentFormat.OpenXml.Drawing.Light2Color(new DocumentFormat.OpenXml.Drawing.RgbColorModelHex { Val = "444444" })) { Name = "t" }));
                 }
                 if (pass == 1)
                 {
@@ -274,7 +360,7 @@ public class SsdLibTests
                 }
                 styles.Save();
             }
-            string expected = pass == 0 ? "FFFF0000" : "FF00000A";
+            string expected = new[] { "FFFF0000", "FF00000A", "444444" }[pass];
             Assert.Equal(1, lib.Open(path, false));
             string name = "", color = ""; double size = 0; bool bold = false, italic = false;
             lib.GetFont(1, 1, ref name, ref size, ref color, ref bold, ref italic);
@@ -347,8 +433,8 @@ public class SsdLibTests
         lib.SetValue(1, 3, "third", 0, -1);
         Assert.Equal(1, OOXmlSsdLib.SetMergeCell(1, 3, 2, 3, true));
         Save(lib);
-        AddFormula(path, "C1", "A1*B1");
-        AddFormula(path, "C3", "SUM(B1:B3)");
+        AddFormula(path, "C1", "A1*B1+$B$1");
+        AddFormula(path, "C3", "SUM(B1:B3)*$B$3+LOG10(B3)+Data2!B3+'Q1 Data'!B3");
 
         lib.Open(path, true);
         Assert.Equal(1, OOXmlSsdLib.InsertRow(2, 1, 0));
@@ -361,9 +447,9 @@ public class SsdLibTests
         OOXmlSsdLib.GetMergeCells(1, ref c1, ref r1, ref c2, ref r2);
         Assert.Equal(new[] { 1, 4, 2, 4 }, new[] { c1, r1, c2, r2 });
         Save(lib);
-        Assert.Equal("A1*B1", Formula(path, "C1"));
-        Assert.Equal("A2*B2", Formula(path, "C2"));
-        Assert.Equal("SUM(B1:B4)", Formula(path, "C4"));
+        Assert.Equal("A1*B1+$B$1", Formula(path, "C1"));
+        Assert.Equal("A2*B2+$B$1", Formula(path, "C2"));
+        Assert.Equal("SUM(B1:B4)*$B$4+LOG10(B4)+Data2!B4+'Q1 Data'!B4", Formula(path, "C4"));
     }
 
     [Fact]
@@ -489,13 +575,16 @@ public class SsdLibTests
         var lib = New(Path.Combine(dir, "b.xlsx"));
         lib.SetValue(1, 2, "日本語", 0, -1);
         lib.SetValue(2, 2, "a,b", 0, -1);
+        lib.SetValue(1, 3, ",x", 0, -1);
+        lib.SetValue(2, 3, "say \"hi\"", 0, -1);
+        lib.SetValue(3, 3, "two\nlines", 0, -1);
         string utf8 = Path.Combine(dir, "u.csv"), sjis = Path.Combine(dir, "s.csv");
         Assert.Equal(1, OOXmlSsdLib.ConvertXlsxToCsv("", utf8, ",", 5));
         Assert.Equal(1, OOXmlSsdLib.ConvertXlsxToCsv("", sjis, "\t", 0));
         lib.Close();
-        Assert.Equal("text,2.5,\n日本語,\"a,b\",\n", File.ReadAllText(utf8, new UTF8Encoding(false)));
+        Assert.Equal("text,2.5,\n日本語,\"a,b\",\n\",x\",\"say \"\"hi\"\"\",\"two\nlines\",\n", File.ReadAllText(utf8, new UTF8Encoding(false)));
         Encoding shiftJis = Encoding.GetEncoding("shift_jis");
-        Assert.Equal(shiftJis.GetBytes("text\t2.5\t\n日本語\ta,b\t\n"), File.ReadAllBytes(sjis));
+        Assert.Equal(shiftJis.GetBytes("text\t2.5\t\n日本語\ta,b\t\n,x\t\"say \"\"hi\"\"\"\t\"two\nlines\"\t\n"), File.ReadAllBytes(sjis));
     }
 
     [Fact]

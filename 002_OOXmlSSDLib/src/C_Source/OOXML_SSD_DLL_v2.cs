@@ -109,7 +109,7 @@ namespace OOXML_SSD_LIB
                     documents[m_curtDocID].workbookPart = documents[m_curtDocID].Document.WorkbookPart;
                     if (documents[m_curtDocID].workbookPart != null)
                     {
-                        x.Font fnt = documents[m_curtDocID].workbookPart.WorkbookStylesPart.Stylesheet.Fonts.GetFirstChild<x.Font>();
+                        x.Font fnt = documents[m_curtDocID].workbookPart.WorkbookStylesPart?.Stylesheet.Fonts.GetFirstChild<x.Font>();
                         if (fnt != null)
                         {
                             DocumentFormat.OpenXml.StringValue str = fnt.FontName.Val;
@@ -150,12 +150,12 @@ namespace OOXML_SSD_LIB
 
                             if (documents[m_curtDocID].worksheetPart != null)
                             {
-                                if (documents[m_curtDocID].worksheetPart.Worksheet.SheetFormatProperties.DefaultRowHeight != null
+                                if (documents[m_curtDocID].worksheetPart.Worksheet.SheetFormatProperties?.DefaultRowHeight != null
                                     && documents[m_curtDocID].worksheetPart.Worksheet.SheetFormatProperties.DefaultRowHeight > 0)
                                 {
                                     documents[m_curtDocID].DefaultRowHeight = documents[m_curtDocID].worksheetPart.Worksheet.SheetFormatProperties.DefaultRowHeight;
                                 }
-                                if (documents[m_curtDocID].worksheetPart.Worksheet.SheetFormatProperties.DefaultColumnWidth != null
+                                if (documents[m_curtDocID].worksheetPart.Worksheet.SheetFormatProperties?.DefaultColumnWidth != null
                                     && documents[m_curtDocID].worksheetPart.Worksheet.SheetFormatProperties.DefaultColumnWidth > 0)
                                 {
                                     documents[m_curtDocID].DefaultColumnWidth = documents[m_curtDocID].worksheetPart.Worksheet.SheetFormatProperties.DefaultColumnWidth;

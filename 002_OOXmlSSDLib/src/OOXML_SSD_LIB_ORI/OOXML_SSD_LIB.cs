@@ -81,6 +81,7 @@ namespace OOXML_SSD_LIB
                     if (refCell == null) {  return null; }
                     row.Append(refCell);
                 } 
+                if (styleIndex >= 0) { refCell.StyleIndex = (uint)styleIndex; }
                 return refCell;                
             }
         }
@@ -255,7 +256,7 @@ namespace OOXML_SSD_LIB
         private static Stylesheet _GetStylesheet(bool bflag=false)
         {
             if (documents[m_curtDocID].workbookPart == null) { return null ; }
-            Stylesheet stylesheet = documents[m_curtDocID].workbookPart.WorkbookStylesPart.Stylesheet;
+            Stylesheet stylesheet = documents[m_curtDocID].workbookPart.WorkbookStylesPart?.Stylesheet;
             if (stylesheet == null)
             {
                 if (bflag == true)  //set default
@@ -263,7 +264,7 @@ namespace OOXML_SSD_LIB
                     WorkbookStylesPart stylesPart = documents[m_curtDocID].workbookPart.AddNewPart<WorkbookStylesPart>();
                     stylesPart.Stylesheet = _CreateStylesheet();
                     stylesPart.Stylesheet.Save();
-                    documents[m_curtDocID].workbookPart.WorkbookStylesPart.Stylesheet = stylesheet;
+                    stylesheet = stylesPart.Stylesheet;
                 }
                
             }

@@ -296,7 +296,8 @@ namespace OOXML_SSD_LIB
                     case 1:
                         {
                             long lk = long.Parse(form_list[i].value);
-                            if (rowIndex == curRowIndex && srcRowIndex > 0)
+                            // an absolute row ($) keeps its number in the copied row
+                            if (rowIndex == curRowIndex && srcRowIndex > 0 && !newForm.EndsWith("$"))
                             {
                                 if (lk == srcRowIndex)
                                     lk = rowIndex;
@@ -319,7 +320,7 @@ namespace OOXML_SSD_LIB
                                 int j = newForm.Length - 1;
                                 for (; j >= 0; j--)
                                 {
-                                    if (!('A' <= newForm[j] && newForm[j] <= 'Z'))
+                                    if (!('A' <= newForm[j] && newForm[j] <= 'Z') && newForm[j] != '$')
                                         break;
                                 }
                                 if (j >= 0)
@@ -349,6 +350,7 @@ namespace OOXML_SSD_LIB
             bool isLetter = false;
             bool isNextNumber = false;
             bool isQuotation = false;
+            char quotation = '\"';
             string outName = "";
             string outNumb = "";
             for (int i = 0; i < inString.Length; i++)
@@ -356,7 +358,7 @@ namespace OOXML_SSD_LIB
                 if (isQuotation)
                 {
                     outName += (inString[i].ToString());
-                    if (inString[i] == '\"')
+                    if (inString[i] == quotation)
                         isQuotation = false;
                     continue;
                 }
@@ -376,8 +378,10 @@ namespace OOXML_SSD_LIB
                     outName += (inString[i].ToString());
                     continue;
                 }
-                if (inString[i] == '\"')
+                // a string, or a quoted sheet name
+                if (inString[i] == '\"' || inString[i] == '\'')
                 {
+                    quotation = inString[i];
                     if (outNumb.Length > 0)
                     {
                         stFormulaString FormulaInfoLC = new stFormulaString(outNumb, 1);
@@ -408,6 +412,12 @@ namespace OOXML_SSD_LIB
                 }
                 else
                 {
+                    // digits that end a sheet name (Sheet1!) or a function name (LOG10() are no row
+                    if (inString[i] == '!' || inString[i] == '(')
+                    {
+                        outName += (outNumb);
+                        outNumb = "";
+                    }
                     if (outNumb.Length > 0)
                     {
                         stFormulaString FormulaInfoLC = new stFormulaString(outNumb, 1);
@@ -416,7 +426,8 @@ namespace OOXML_SSD_LIB
                     }
 
                     outName += (inString[i].ToString());
-                    isLetter = false;
+                    // the row of an absolute reference ($A$1) follows its '$'
+                    isLetter = (isLetter && inString[i] == '$');
                 }
             }
             if (outName.Length > 0)

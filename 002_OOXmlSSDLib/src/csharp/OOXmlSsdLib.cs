@@ -128,7 +128,7 @@ namespace OOXML_SSD_LIB
                                         {
                                             try
                                             {
-                                                A.Color2Type themeColor = (A.Color2Type)documents[m_curtDocID].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[(int)colra.Theme.Value];
+                                                A.Color2Type themeColor = (A.Color2Type)documents[m_curtDocID].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[_GetThemeColorIndex(colra.Theme.Value)];
                                                 if (themeColor.RgbColorModelHex != null)
                                                     pCol[nCnt] = themeColor.RgbColorModelHex.Val;
                                             }
@@ -652,9 +652,9 @@ namespace OOXML_SSD_LIB
                         foreach (Cell cell in row.Elements<Cell>())
                         {
                             String CellData = _GetCellFormatValue(cell, 0, 0);
-                            if (CellData.IndexOf(Delimiter) > 0)
+                            if (CellData.IndexOf(Delimiter) >= 0 || CellData.IndexOf("\"") >= 0 || CellData.IndexOf("\n") >= 0)
                             {
-                                CellData = "\"" + CellData + "\"";
+                                CellData = "\"" + CellData.Replace("\"", "\"\"") + "\"";
                             }
 
                             Data += CellData;

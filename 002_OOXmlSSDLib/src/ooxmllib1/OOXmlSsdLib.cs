@@ -375,7 +375,7 @@ namespace  OOXML_SSD_LIB
         {
             string sValue = "";
             if ( null != value )
-                sValue = value.ToString();
+                sValue = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             DocumentFormat.OpenXml.Spreadsheet.Cell theCell = _InsertCellInWorksheet(columnName, rowIndex, -1);
             if (StyleIndex >= 0)
             {
@@ -498,8 +498,12 @@ namespace  OOXML_SSD_LIB
 
             if (theCell.DataType == null || theCell.DataType == CellValues.Number)
                 nRet = 1;
+            else if (theCell.DataType == CellValues.SharedString)
+                nRet = 2;
             else if (theCell.DataType == CellValues.Date)
                 nRet = 3;
+            else if (theCell.DataType == CellValues.String)
+                nRet = 4;
             return nRet;
         }
 

@@ -75,13 +75,15 @@ namespace OOXML_SSD_LIB
         private static void _AppendWorkSheet_FixupTableParts(
             WorksheetPart worksheetPart, int numTableDefParts)
         {
-            int currentNumTableDefParts = numTableDefParts;
+            // table ids and names must be unique in the workbook the sheet was added to
+            int currentNumTableDefParts = Math.Max(numTableDefParts, (int)documents[m_curtDocID].workbookPart.WorksheetParts
+                .SelectMany(w => w.TableDefinitionParts).Max(t => t.Table.Id.Value));
             foreach ( TableDefinitionPart tableDefPart in worksheetPart.TableDefinitionParts )
             {
                 currentNumTableDefParts++;
                 tableDefPart.Table.Id = (UInt32)currentNumTableDefParts;
-                tableDefPart.Table.DisplayName = currentNumTableDefParts.ToString();
-                tableDefPart.Table.Name = currentNumTableDefParts.ToString();
+                tableDefPart.Table.DisplayName = tableDefPart.Table.DisplayName + "_" + currentNumTableDefParts.ToString();
+                tableDefPart.Table.Name = tableDefPart.Table.DisplayName;
                 tableDefPart.Table.Save();
             }
         }
@@ -141,9 +143,9 @@ namespace OOXML_SSD_LIB
 
             if ((Flag == 0) && (strTextValue.Length > 0) && (!NoNumericFlag)) {
                 double parse_dt2;
-                if (double.TryParse(strTextValue, System.Globalization.NumberStyles.Any, null, out parse_dt2)) {
+                if (double.TryParse(strTextValue, System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out parse_dt2)) {
                     try {
-                        parse_dt2 = (double) Convert.ToDecimal(strTextValue);
+                        parse_dt2 = (double) Convert.ToDecimal(strTextValue, CultureInfo.InvariantCulture);
                         strTextValue = parse_dt2.ToString();
                     } catch (OverflowException) {
                     }

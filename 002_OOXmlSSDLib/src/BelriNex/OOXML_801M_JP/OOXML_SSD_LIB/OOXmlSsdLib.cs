@@ -51,7 +51,7 @@ namespace OOXML_SSD_LIB
                     if (fontSetting == null)
                     {
                         fontSetting = documents[m_curtDocID].workbookPart.WorkbookStylesPart
-                                        .Stylesheet.Fonts.GetFirstChild<Font>();
+                                        ?.Stylesheet.Fonts.GetFirstChild<Font>();
                     }
 
                     //最終的にセットした体裁設定からフォント属性を取得する
@@ -273,7 +273,7 @@ namespace OOXML_SSD_LIB
 
                     //実線（細）
                     case 13:
-                        linePattern[i] = BorderStyleValues.Medium;
+                        linePattern[i] = BorderStyleValues.Thin;
                         break;
 
                     //実線（太）
