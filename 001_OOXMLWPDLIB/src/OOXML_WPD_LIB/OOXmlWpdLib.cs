@@ -117,7 +117,7 @@ namespace OOXML_WPD_LIB
     {
       if (m_Document != null)
       {
-        ((DocumentFormat.OpenXml.Packaging.OpenXmlPackage)m_Document).Close();
+        m_Document.Close();
         m_Document = null;
       }
     }
@@ -133,7 +133,7 @@ namespace OOXML_WPD_LIB
       {
         if (m_Document != null && m_MainDocumentPart != null)
         {
-          ((DocumentFormat.OpenXml.OpenXmlPartRootElement)m_MainDocumentPart.Document).Save();
+          m_MainDocumentPart.Document.Save();
           ret = 1;
         }
       }
@@ -154,7 +154,7 @@ namespace OOXML_WPD_LIB
       if (m_Document == null || m_Body == null)
         return 0;
 
-      return ((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().Count();
+      return m_Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().Count();
     }
 
     /// <summary>
@@ -169,10 +169,10 @@ namespace OOXML_WPD_LIB
       if (m_curtTableNO <= 0)
         return 0;
 
-      DocumentFormat.OpenXml.Wordprocessing.Table table = ((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.Table>((int)m_curtTableNO - 1);
+      DocumentFormat.OpenXml.Wordprocessing.Table table = m_Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt((int)m_curtTableNO - 1);
 
       if (table != null)
-        return ((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().Count();
+        return table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().Count();
 
       return 0;
     }
@@ -232,64 +232,64 @@ namespace OOXML_WPD_LIB
     public int SetStringValue(int Column, int Row, string Value)
     {
       if (m_Document == null || m_Body == null)
-        return (int)0;
+        return 0;
       if (m_curtTableNO <= 0)
-        return (int)0;
+        return 0;
       if (Column <= 0 || Row <= 0)
-        return (int)0;
-      if (((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().Count<DocumentFormat.OpenXml.Wordprocessing.Table>() < m_curtTableNO)
-        return (int)0;
-      DocumentFormat.OpenXml.Wordprocessing.Table table = ((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.Table>((int)m_curtTableNO - 1);
+        return 0;
+      if (m_Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().Count() < m_curtTableNO)
+        return 0;
+      DocumentFormat.OpenXml.Wordprocessing.Table table = m_Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt((int)m_curtTableNO - 1);
       if (table == null)
-        return (int)0;
-      if (((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().Count<DocumentFormat.OpenXml.Wordprocessing.TableRow>() < Row)
-        return (int)0;
-      DocumentFormat.OpenXml.Wordprocessing.TableRow tableRow = ((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.TableRow>(Row - 1);
+        return 0;
+      if (table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().Count() < Row)
+        return 0;
+      DocumentFormat.OpenXml.Wordprocessing.TableRow tableRow = table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().ElementAt(Row - 1);
       if (tableRow == null)
-        return (int)0;
-      if (((DocumentFormat.OpenXml.OpenXmlElement)tableRow).Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>().Count<DocumentFormat.OpenXml.Wordprocessing.TableCell>() < Column)
-        return (int)0;
-      DocumentFormat.OpenXml.Wordprocessing.TableCell tableCell = ((DocumentFormat.OpenXml.OpenXmlElement)tableRow).Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.TableCell>(Column - 1);
+        return 0;
+      if (tableRow.Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>().Count() < Column)
+        return 0;
+      DocumentFormat.OpenXml.Wordprocessing.TableCell tableCell = tableRow.Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>().ElementAt(Column - 1);
       if (tableCell == null)
-        return (int)0;
-      DocumentFormat.OpenXml.Wordprocessing.Paragraph paragraph = ((DocumentFormat.OpenXml.OpenXmlElement)tableCell).Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>().First<DocumentFormat.OpenXml.Wordprocessing.Paragraph>();
+        return 0;
+      DocumentFormat.OpenXml.Wordprocessing.Paragraph paragraph = tableCell.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>().First();
       if (paragraph == null)
       {
         paragraph = new DocumentFormat.OpenXml.Wordprocessing.Paragraph();
         if (paragraph == null)
-          return (int)0;
-        ((DocumentFormat.OpenXml.OpenXmlElement)tableCell).Append(new DocumentFormat.OpenXml.OpenXmlElement[1] { (DocumentFormat.OpenXml.OpenXmlElement)paragraph });
+          return 0;
+        tableCell.Append(paragraph);
       }
-      DocumentFormat.OpenXml.Wordprocessing.Run run = (DocumentFormat.OpenXml.Wordprocessing.Run)null;
-      if (((DocumentFormat.OpenXml.OpenXmlElement)paragraph).Elements<DocumentFormat.OpenXml.Wordprocessing.Run>().Count<DocumentFormat.OpenXml.Wordprocessing.Run>() != 0)
+      DocumentFormat.OpenXml.Wordprocessing.Run run = null;
+      if (paragraph.Elements<DocumentFormat.OpenXml.Wordprocessing.Run>().Count() != 0)
       {
-        run = ((DocumentFormat.OpenXml.OpenXmlElement)paragraph).Elements<DocumentFormat.OpenXml.Wordprocessing.Run>().First<DocumentFormat.OpenXml.Wordprocessing.Run>();
+        run = paragraph.Elements<DocumentFormat.OpenXml.Wordprocessing.Run>().First();
       }
       else
       {
-        run = new DocumentFormat.OpenXml.Wordprocessing.Run(new DocumentFormat.OpenXml.OpenXmlElement[1] { (DocumentFormat.OpenXml.OpenXmlElement)new DocumentFormat.OpenXml.Wordprocessing.Text() });
+        run = new DocumentFormat.OpenXml.Wordprocessing.Run(new DocumentFormat.OpenXml.Wordprocessing.Text());
         if (run == null)
-          return (int)0;
-        ((DocumentFormat.OpenXml.OpenXmlElement)paragraph).Append(new DocumentFormat.OpenXml.OpenXmlElement[1] { (DocumentFormat.OpenXml.OpenXmlElement)run });
+          return 0;
+        paragraph.Append(run);
       }
-      DocumentFormat.OpenXml.Wordprocessing.Text text = (DocumentFormat.OpenXml.Wordprocessing.Text)null;
-      if (((DocumentFormat.OpenXml.OpenXmlElement)run).Elements<DocumentFormat.OpenXml.Wordprocessing.Text>().Count<DocumentFormat.OpenXml.Wordprocessing.Text>() != 0)
+      DocumentFormat.OpenXml.Wordprocessing.Text text = null;
+      if (run.Elements<DocumentFormat.OpenXml.Wordprocessing.Text>().Count() != 0)
       {
-        text = ((DocumentFormat.OpenXml.OpenXmlElement)run).Elements<DocumentFormat.OpenXml.Wordprocessing.Text>().First<DocumentFormat.OpenXml.Wordprocessing.Text>();
+        text = run.Elements<DocumentFormat.OpenXml.Wordprocessing.Text>().First();
       }
       else
       {
         text = new DocumentFormat.OpenXml.Wordprocessing.Text();
         if (text == null)
-          return (int)0;
-        ((DocumentFormat.OpenXml.OpenXmlElement)run).Append(new DocumentFormat.OpenXml.OpenXmlElement[1] { (DocumentFormat.OpenXml.OpenXmlElement)text });
+          return 0;
+        run.Append(text);
       }
 
       if (text == null)
-        return (int)0;
-      ((DocumentFormat.OpenXml.OpenXmlLeafTextElement)text).Text = Value;
+        return 0;
+      text.Text = Value;
 
-      return (int)1;
+      return 1;
     }
     #region "SubstitutionOfImage"
     /// <summary>
@@ -334,21 +334,21 @@ namespace OOXML_WPD_LIB
       if (rowIndex <= 0)
         return newRow;
 
-      if (((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().Count<DocumentFormat.OpenXml.Wordprocessing.Table>() < m_curtTableNO)
+      if (m_Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().Count() < m_curtTableNO)
         return newRow;
 
-      DocumentFormat.OpenXml.Wordprocessing.Table table = ((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.Table>((int)m_curtTableNO - 1);
+      DocumentFormat.OpenXml.Wordprocessing.Table table = m_Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt((int)m_curtTableNO - 1);
       if (table == null)
         return newRow;
 
-      if ((uint)((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().Count<DocumentFormat.OpenXml.Wordprocessing.TableRow>() < rowIndex)
+      if ((uint)table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().Count() < rowIndex)
         return newRow;
 
-      DocumentFormat.OpenXml.Wordprocessing.TableRow curtRow = ((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.TableRow>((int)rowIndex - 1);
+      DocumentFormat.OpenXml.Wordprocessing.TableRow curtRow = table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().ElementAt((int)rowIndex - 1);
 
       if (curtRow != null)
       {
-        newRow = (DocumentFormat.OpenXml.Wordprocessing.TableRow)((DocumentFormat.OpenXml.OpenXmlElement)curtRow).CloneNode(true);
+        newRow = (DocumentFormat.OpenXml.Wordprocessing.TableRow)curtRow.CloneNode(true);
       }
 
       return newRow;
@@ -367,27 +367,27 @@ namespace OOXML_WPD_LIB
       if (m_Document == null || m_Body == null || insertRow == null)
         return newRow;
 
-      DocumentFormat.OpenXml.Wordprocessing.Table table = ((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.Table>((int)m_curtTableNO - 1);
+      DocumentFormat.OpenXml.Wordprocessing.Table table = m_Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt((int)m_curtTableNO - 1);
       if (table == null)
         return newRow;
 
-      int listCount = ((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().Count<DocumentFormat.OpenXml.Wordprocessing.TableRow>();
+      int listCount = table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().Count();
       if (listCount > 0)
       {
         if ((rowIndex > 0) && (rowIndex <= listCount))
         {
-          DocumentFormat.OpenXml.Wordprocessing.TableRow curtRow = ((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.TableRow>((int)rowIndex - 1);
+          DocumentFormat.OpenXml.Wordprocessing.TableRow curtRow = table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().ElementAt((int)rowIndex - 1);
           if (curtRow != null)
           {
-            newRow = ((DocumentFormat.OpenXml.OpenXmlElement)curtRow).InsertBeforeSelf<DocumentFormat.OpenXml.Wordprocessing.TableRow>(insertRow);
+            newRow = curtRow.InsertBeforeSelf(insertRow);
           }
         }
         else if (rowIndex == (listCount + 1))
         {
-          DocumentFormat.OpenXml.Wordprocessing.TableRow curtRow = ((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.TableRow>(listCount - 1);
+          DocumentFormat.OpenXml.Wordprocessing.TableRow curtRow = table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>().ElementAt(listCount - 1);
           if (curtRow != null)
           {
-            newRow = ((DocumentFormat.OpenXml.OpenXmlElement)curtRow).InsertAfterSelf<DocumentFormat.OpenXml.Wordprocessing.TableRow>(insertRow);
+            newRow = curtRow.InsertAfterSelf(insertRow);
           }
         }
       }
@@ -405,21 +405,21 @@ namespace OOXML_WPD_LIB
       if (m_Document == null || m_Body == null || m_curtTableNO == 0)
         return;
 
-      DocumentFormat.OpenXml.Wordprocessing.Table table = ((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt<DocumentFormat.OpenXml.Wordprocessing.Table>((int)m_curtTableNO - 1);
+      DocumentFormat.OpenXml.Wordprocessing.Table table = m_Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt((int)m_curtTableNO - 1);
       if (table == null)
         return;
 
       uint indexNo = 0;
-      foreach (DocumentFormat.OpenXml.Wordprocessing.TableRow item in ((DocumentFormat.OpenXml.OpenXmlElement)table).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>())
+      foreach (DocumentFormat.OpenXml.Wordprocessing.TableRow item in table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>())
       {
         indexNo++;
-        foreach (DocumentFormat.OpenXml.Wordprocessing.TableCell item2 in ((DocumentFormat.OpenXml.OpenXmlElement)item).Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>())
+        foreach (DocumentFormat.OpenXml.Wordprocessing.TableCell item2 in item.Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>())
         {
-          foreach (DocumentFormat.OpenXml.Wordprocessing.Paragraph item3 in ((DocumentFormat.OpenXml.OpenXmlElement)item2).Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>())
+          foreach (DocumentFormat.OpenXml.Wordprocessing.Paragraph item3 in item2.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>())
           {
-            foreach (DocumentFormat.OpenXml.Wordprocessing.Run item4 in ((DocumentFormat.OpenXml.OpenXmlElement)item3).Elements<DocumentFormat.OpenXml.Wordprocessing.Run>())
+            foreach (DocumentFormat.OpenXml.Wordprocessing.Run item4 in item3.Elements<DocumentFormat.OpenXml.Wordprocessing.Run>())
             {
-              DocumentFormat.OpenXml.Wordprocessing.FieldCode fieldCode = ((DocumentFormat.OpenXml.OpenXmlElement)item4).GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.FieldCode>();
+              DocumentFormat.OpenXml.Wordprocessing.FieldCode fieldCode = item4.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.FieldCode>();
               if (fieldCode != null && fieldCode.Text.Length > 0)
               {
                 string formulaText = UpdateCelFormulaText(indexNo, rowIndex, srcRowIndex, fieldCode.Text);
@@ -683,10 +683,10 @@ namespace OOXML_WPD_LIB
 
       // 画像リストを取得して置き換え
       List<DocumentFormat.OpenXml.Packaging.ImagePart> imagePart = new List<DocumentFormat.OpenXml.Packaging.ImagePart>();
-      ((DocumentFormat.OpenXml.Packaging.OpenXmlPartContainer)m_MainDocumentPart).GetPartsOfType<DocumentFormat.OpenXml.Packaging.ImagePart>((ICollection<DocumentFormat.OpenXml.Packaging.ImagePart>)imagePart);
+      m_MainDocumentPart.GetPartsOfType<DocumentFormat.OpenXml.Packaging.ImagePart>(imagePart);
       foreach (DocumentFormat.OpenXml.Packaging.ImagePart item in imagePart)
       {
-        if (ID.CompareTo(((DocumentFormat.OpenXml.Packaging.OpenXmlPartContainer)m_MainDocumentPart).GetIdOfPart((DocumentFormat.OpenXml.Packaging.OpenXmlPart)item)) == 0)
+        if (ID.CompareTo(m_MainDocumentPart.GetIdOfPart(item)) == 0)
         {
           long pxWidth = 0;
           long pxHeight = 0;
@@ -730,14 +730,14 @@ namespace OOXML_WPD_LIB
           if (uri == null)
             break;
           string contentType = "image/" + _GetImageType(FilePath).ToString();
-          System.IO.Packaging.PackagePart package = ((DocumentFormat.OpenXml.Packaging.OpenXmlPackage)m_Document).Package.CreatePart(uri, contentType);
+          System.IO.Packaging.PackagePart package = m_Document.Package.CreatePart(uri, contentType);
           if (package == null)
             break;
           byte[] buf = System.IO.File.ReadAllBytes(FilePath);
           package.GetStream().Write(buf, 0, buf.Length);
 
           // 置き換え先のファイルのパスとリレーションを作成 
-          System.IO.Packaging.PackageRelationship newRid = ((DocumentFormat.OpenXml.Packaging.OpenXmlPart)m_MainDocumentPart).OpenXmlPackage.Package.GetPart(new Uri("/word/document.xml", UriKind.Relative)).CreateRelationship(new Uri("media/" + srcFilePath, UriKind.Relative), System.IO.Packaging.TargetMode.Internal, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/image");
+          System.IO.Packaging.PackageRelationship newRid = m_MainDocumentPart.OpenXmlPackage.Package.GetPart(new Uri("/word/document.xml", UriKind.Relative)).CreateRelationship(new Uri("media/" + srcFilePath, UriKind.Relative), System.IO.Packaging.TargetMode.Internal, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/image");
 
           ID = newRid.Id;
           ret = 1;
@@ -745,7 +745,7 @@ namespace OOXML_WPD_LIB
           if (m_SubstitutionOfImageCnt == 1)
           {
             // 置き換え前のファイルを削除 
-            ((DocumentFormat.OpenXml.Packaging.OpenXmlPartContainer)m_MainDocumentPart).DeletePart((DocumentFormat.OpenXml.Packaging.OpenXmlPart)item);
+            m_MainDocumentPart.DeletePart(item);
           }
           break;
         }
@@ -802,7 +802,7 @@ namespace OOXML_WPD_LIB
         return ret;
 
       string ChkIDstr = "";
-      DocumentFormat.OpenXml.Vml.ImageData imgData = ((DocumentFormat.OpenXml.OpenXmlElement)shape).GetFirstChild<DocumentFormat.OpenXml.Vml.ImageData>();
+      DocumentFormat.OpenXml.Vml.ImageData imgData = shape.GetFirstChild<DocumentFormat.OpenXml.Vml.ImageData>();
       if (imgData == null)
         return ret;
 
@@ -1023,7 +1023,7 @@ namespace OOXML_WPD_LIB
       if (group == null)
         return ret;
 
-      foreach (object chlidgObj in ((DocumentFormat.OpenXml.OpenXmlElement)group).Elements())
+      foreach (object chlidgObj in group.Elements())
       {
         if (chlidgObj is DocumentFormat.OpenXml.Vml.Shape)
         {
@@ -1057,7 +1057,7 @@ namespace OOXML_WPD_LIB
       if (pict == null)
         return ret;
 
-      foreach (object childObj in ((DocumentFormat.OpenXml.OpenXmlElement)pict).Elements())
+      foreach (object childObj in pict.Elements())
       {
         if (childObj is DocumentFormat.OpenXml.Vml.Shape)
         {
@@ -1097,7 +1097,7 @@ namespace OOXML_WPD_LIB
         return ret;
 
       // 画像要素
-      DocumentFormat.OpenXml.Drawing.Pictures.BlipFill picBlipFill = ((DocumentFormat.OpenXml.OpenXmlElement)pict).Elements<DocumentFormat.OpenXml.Drawing.Pictures.BlipFill>().FirstOrDefault<DocumentFormat.OpenXml.Drawing.Pictures.BlipFill>();
+      DocumentFormat.OpenXml.Drawing.Pictures.BlipFill picBlipFill = pict.Elements<DocumentFormat.OpenXml.Drawing.Pictures.BlipFill>().FirstOrDefault();
       if (picBlipFill != null)
       {
         double offsetX = 0.0d;
@@ -1106,10 +1106,10 @@ namespace OOXML_WPD_LIB
         double height = 0.0d;
         string ChkIDstr = "";
 
-        DocumentFormat.OpenXml.Drawing.Blip blip = ((DocumentFormat.OpenXml.OpenXmlElement)picBlipFill).Elements<DocumentFormat.OpenXml.Drawing.Blip>().FirstOrDefault<DocumentFormat.OpenXml.Drawing.Blip>();
+        DocumentFormat.OpenXml.Drawing.Blip blip = picBlipFill.Elements<DocumentFormat.OpenXml.Drawing.Blip>().FirstOrDefault();
         if (blip != null)
         {
-          DocumentFormat.OpenXml.Drawing.Pictures.NonVisualPictureProperties nvpicPr = ((DocumentFormat.OpenXml.OpenXmlElement)pict).Elements<DocumentFormat.OpenXml.Drawing.Pictures.NonVisualPictureProperties>().FirstOrDefault<DocumentFormat.OpenXml.Drawing.Pictures.NonVisualPictureProperties>();
+          DocumentFormat.OpenXml.Drawing.Pictures.NonVisualPictureProperties nvpicPr = pict.Elements<DocumentFormat.OpenXml.Drawing.Pictures.NonVisualPictureProperties>().FirstOrDefault();
           if (nvpicPr != null)
           {
             DocumentFormat.OpenXml.Drawing.Pictures.NonVisualDrawingProperties cNvPr = nvpicPr.NonVisualDrawingProperties;
@@ -1181,10 +1181,10 @@ namespace OOXML_WPD_LIB
               {
                 if (Type == 2)
                 {
-                  DocumentFormat.OpenXml.Drawing.Pictures.ShapeProperties shapeProp = ((DocumentFormat.OpenXml.OpenXmlElement)pict).Elements<DocumentFormat.OpenXml.Drawing.Pictures.ShapeProperties>().FirstOrDefault<DocumentFormat.OpenXml.Drawing.Pictures.ShapeProperties>();
+                  DocumentFormat.OpenXml.Drawing.Pictures.ShapeProperties shapeProp = pict.Elements<DocumentFormat.OpenXml.Drawing.Pictures.ShapeProperties>().FirstOrDefault();
                   if (shapeProp != null)
                   {
-                    DocumentFormat.OpenXml.Drawing.Transform2D xform = ((DocumentFormat.OpenXml.OpenXmlElement)shapeProp).Elements<DocumentFormat.OpenXml.Drawing.Transform2D>().FirstOrDefault<DocumentFormat.OpenXml.Drawing.Transform2D>();
+                    DocumentFormat.OpenXml.Drawing.Transform2D xform = shapeProp.Elements<DocumentFormat.OpenXml.Drawing.Transform2D>().FirstOrDefault();
                     if (xform != null)
                     {
                       // サイズ指定
@@ -1266,7 +1266,7 @@ namespace OOXML_WPD_LIB
 
       double[] rect = new double[4];
       bool flag = true;
-      foreach (object chlidgObj in ((DocumentFormat.OpenXml.OpenXmlElement)grpSp).Elements())
+      foreach (object chlidgObj in grpSp.Elements())
       {
         if (chlidgObj is DocumentFormat.OpenXml.Drawing.Pictures.Picture)
         {
@@ -1301,10 +1301,10 @@ namespace OOXML_WPD_LIB
       OutoffsetX = OutoffsetY = OutWidth = OutHeight = 0.0d;
       if (Type == 2)
       {
-        DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties grpSpPr = ((DocumentFormat.OpenXml.OpenXmlElement)grpSp).Elements<DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties>().FirstOrDefault<DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties>();
+        DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties grpSpPr = grpSp.Elements<DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties>().FirstOrDefault();
         if (grpSpPr != null)
         {
-          DocumentFormat.OpenXml.Drawing.TransformGroup transformGroup = ((DocumentFormat.OpenXml.OpenXmlElement)grpSpPr).Elements<DocumentFormat.OpenXml.Drawing.TransformGroup>().FirstOrDefault<DocumentFormat.OpenXml.Drawing.TransformGroup>();
+          DocumentFormat.OpenXml.Drawing.TransformGroup transformGroup = grpSpPr.Elements<DocumentFormat.OpenXml.Drawing.TransformGroup>().FirstOrDefault();
           OutWidth = rect[2 /*ecx*/] - rect[0 /*scx*/];
           OutHeight = rect[3 /*ecy*/] - rect[1 /*scy*/];
           if (transformGroup != null)
@@ -1347,7 +1347,7 @@ namespace OOXML_WPD_LIB
 
       double[] rect = new double[4];
       bool flag = true;
-      foreach (object childObj in ((DocumentFormat.OpenXml.OpenXmlElement)wpgroup).Elements())
+      foreach (object childObj in wpgroup.Elements())
       {
         double offsetX = 0.0d;
         double offsetY = 0.0d;
@@ -1378,10 +1378,10 @@ namespace OOXML_WPD_LIB
       OutoffsetX = OutoffsetY = OutWidth = OutHeight = 0.0d;
       if (Type == 2)
       {
-        DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties grpSpPr = ((DocumentFormat.OpenXml.OpenXmlElement)wpgroup).Elements<DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties>().FirstOrDefault<DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties>();
+        DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties grpSpPr = wpgroup.Elements<DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShapeProperties>().FirstOrDefault();
         if (grpSpPr != null)
         {
-          DocumentFormat.OpenXml.Drawing.TransformGroup transformGroup = ((DocumentFormat.OpenXml.OpenXmlElement)grpSpPr).Elements<DocumentFormat.OpenXml.Drawing.TransformGroup>().FirstOrDefault<DocumentFormat.OpenXml.Drawing.TransformGroup>();
+          DocumentFormat.OpenXml.Drawing.TransformGroup transformGroup = grpSpPr.Elements<DocumentFormat.OpenXml.Drawing.TransformGroup>().FirstOrDefault();
           if (transformGroup != null)
           {
             if (transformGroup.Offset != null)
@@ -1431,7 +1431,7 @@ namespace OOXML_WPD_LIB
 
       double[] rect = new double[4];
       bool flag = true;
-      foreach (object childObj in ((DocumentFormat.OpenXml.OpenXmlElement)wpcnvs).Elements())
+      foreach (object childObj in wpcnvs.Elements())
       {
         double offsetX = 0.0d;
         double offsetY = 0.0d;
@@ -1490,9 +1490,9 @@ namespace OOXML_WPD_LIB
 
       double[] rect = new double[4];
       bool flag = true;
-      foreach (DocumentFormat.OpenXml.Drawing.GraphicData graphicData in ((DocumentFormat.OpenXml.OpenXmlElement)graphic).Elements<DocumentFormat.OpenXml.Drawing.GraphicData>())
+      foreach (DocumentFormat.OpenXml.Drawing.GraphicData graphicData in graphic.Elements<DocumentFormat.OpenXml.Drawing.GraphicData>())
       {
-        foreach (object childObj in ((DocumentFormat.OpenXml.OpenXmlElement)graphicData).Elements())
+        foreach (object childObj in graphicData.Elements())
         {
           double offsetX = 0.0d;
           double offsetY = 0.0d;
@@ -1593,7 +1593,7 @@ namespace OOXML_WPD_LIB
       double[] rect = new double[4];
       bool flag = true;
       bool findObject = false;
-      foreach (DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties item in ((DocumentFormat.OpenXml.OpenXmlElement)inline).Elements<DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties>())
+      foreach (DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties item in inline.Elements<DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties>())
       {
         switch (ChkFlag)
         {
@@ -1624,7 +1624,7 @@ namespace OOXML_WPD_LIB
 
       if (findObject)
       {
-        foreach (DocumentFormat.OpenXml.Drawing.Graphic item2 in ((DocumentFormat.OpenXml.OpenXmlElement)inline).Elements<DocumentFormat.OpenXml.Drawing.Graphic>())
+        foreach (DocumentFormat.OpenXml.Drawing.Graphic item2 in inline.Elements<DocumentFormat.OpenXml.Drawing.Graphic>())
         {
           offsetX = offsetY = width = height = 0.0d;
           if (_SubstitutionOfImage_AGraphic(ImageName, FilePath, Type, ChkFlag, SerialNo, item2, ref offsetX, ref offsetY, ref width, ref height, targetIDValue) == 1)
@@ -1676,7 +1676,7 @@ namespace OOXML_WPD_LIB
       double[] rect = new double[4];
       bool flag = true;
       bool findObject = false;
-      foreach (DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties item in ((DocumentFormat.OpenXml.OpenXmlElement)anchor).Elements<DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties>())
+      foreach (DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties item in anchor.Elements<DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties>())
       {
         switch (ChkFlag)
         {
@@ -1707,7 +1707,7 @@ namespace OOXML_WPD_LIB
 
       if (findObject)
       {
-        foreach (DocumentFormat.OpenXml.Drawing.Graphic item2 in ((DocumentFormat.OpenXml.OpenXmlElement)anchor).Elements<DocumentFormat.OpenXml.Drawing.Graphic>())
+        foreach (DocumentFormat.OpenXml.Drawing.Graphic item2 in anchor.Elements<DocumentFormat.OpenXml.Drawing.Graphic>())
         {
           width = height = offsetY = offsetX = 0.0d;
           if (_SubstitutionOfImage_AGraphic(ImageName, FilePath, Type, ChkFlag, SerialNo, item2, ref offsetX, ref offsetY, ref width, ref height, targetIDValue) == 1)
@@ -1784,7 +1784,7 @@ namespace OOXML_WPD_LIB
       double width = 0.0d;
       double height = 0.0d;
 
-      foreach (object childObj in ((DocumentFormat.OpenXml.OpenXmlElement)drawing).Elements())
+      foreach (object childObj in drawing.Elements())
       {
         offsetX = 0.0d;
         offsetY = 0.0d;
@@ -1824,9 +1824,9 @@ namespace OOXML_WPD_LIB
       if (paragraph == null)
         return ret;
 
-      foreach (DocumentFormat.OpenXml.Wordprocessing.Run run in ((DocumentFormat.OpenXml.OpenXmlElement)paragraph).Elements<DocumentFormat.OpenXml.Wordprocessing.Run>())
+      foreach (DocumentFormat.OpenXml.Wordprocessing.Run run in paragraph.Elements<DocumentFormat.OpenXml.Wordprocessing.Run>())
       {
-        foreach (object childObj in ((DocumentFormat.OpenXml.OpenXmlElement)run).Elements())
+        foreach (object childObj in run.Elements())
         {
           if (childObj is DocumentFormat.OpenXml.Wordprocessing.Drawing)
           {
@@ -1867,7 +1867,7 @@ namespace OOXML_WPD_LIB
 
       try
       {
-        foreach (object childObj in ((DocumentFormat.OpenXml.OpenXmlElement)m_Body).Elements())
+        foreach (object childObj in m_Body.Elements())
         {
           if (childObj is DocumentFormat.OpenXml.Wordprocessing.Paragraph)
           {
@@ -1875,11 +1875,11 @@ namespace OOXML_WPD_LIB
           }
           else if (childObj is DocumentFormat.OpenXml.Wordprocessing.Table)
           {
-            foreach (DocumentFormat.OpenXml.Wordprocessing.TableRow r in ((DocumentFormat.OpenXml.OpenXmlElement)(DocumentFormat.OpenXml.Wordprocessing.Table)childObj).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>())
+            foreach (DocumentFormat.OpenXml.Wordprocessing.TableRow r in ((DocumentFormat.OpenXml.Wordprocessing.Table)childObj).Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>())
             {
-              foreach (DocumentFormat.OpenXml.Wordprocessing.TableCell c in ((DocumentFormat.OpenXml.OpenXmlElement)r).Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>())
+              foreach (DocumentFormat.OpenXml.Wordprocessing.TableCell c in r.Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>())
               {
-                foreach (DocumentFormat.OpenXml.Wordprocessing.Paragraph p in ((DocumentFormat.OpenXml.OpenXmlElement)c).Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>())
+                foreach (DocumentFormat.OpenXml.Wordprocessing.Paragraph p in c.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>())
                 {
                   ret = _SubstitutionOfImage_wParagraph(ImageName, FilePath, Type, ChkFlag, SerialNo, p);
                   if (ChkFlag != -99 && ret == 1)
@@ -1896,7 +1896,7 @@ namespace OOXML_WPD_LIB
             break;
         }
         if (ChkFlag != -99 && ret == 1)
-          ((DocumentFormat.OpenXml.OpenXmlPartRootElement)m_MainDocumentPart.Document).Save();
+          m_MainDocumentPart.Document.Save();
       }
       catch
       {
