@@ -524,91 +524,91 @@ namespace OOXML_WPD_LIB
     /// <returns>数式部分と行・列番号の文字列の分割情報</returns>
     private static List<stFormulaString> ExtractionOfRow(string text)
     {
-      List<stFormulaString> val = new List<stFormulaString>();
-      string numbox = text;
-      bool FgNoCheck = false;
-      bool isnum = false;
-      bool isnum2 = false;
-      string strbox = "";
-      string addstr = "";
+      List<stFormulaString> retList = new List<stFormulaString>();
+      string inString = text;
+      bool isLetter = false;
+      bool isNextNumber = false;
+      bool isQuotation = false;
+      string outName = "";
+      string outNumb = "";
 
-      for (int i = 0; i < numbox.Length; i++)
+      for (int i = 0; i < inString.Length; i++)
       {
-        if (isnum2)
+        if (isQuotation)
         {
-          strbox += numbox[i].ToString();
+          outName += inString[i].ToString();
         }
-        else if (Char.IsNumber(numbox, i))
+        else if (Char.IsNumber(inString, i))
         {
-          if (FgNoCheck)
+          if (isLetter)
           {
-            stFormulaString items = new stFormulaString(strbox, 0);
-            val.Add(items);
-            strbox = "";
+            stFormulaString items = new stFormulaString(outName, 0);
+            retList.Add(items);
+            outName = "";
 
-            addstr += numbox[i].ToString();
-            isnum = true;
+            outNumb += inString[i].ToString();
+            isNextNumber = true;
           }
           else
           {
-            isnum = false;
-            strbox += numbox[i].ToString();
+            isNextNumber = false;
+            outName += inString[i].ToString();
           }
         }
-        else if (numbox[i] == '\"')
+        else if (inString[i] == '\"')
         {
-          if (addstr.Length > 0)
+          if (outNumb.Length > 0)
           {
-            stFormulaString items = new stFormulaString(addstr, 1);
-            val.Add(items);
-            addstr = "";
+            stFormulaString items = new stFormulaString(outNumb, 1);
+            retList.Add(items);
+            outNumb = "";
           }
-          isnum2 = isnum2 ? false : true;
-          strbox += numbox[i].ToString();
-          FgNoCheck = false;
-          isnum = false;
+          isQuotation = isQuotation ? false : true;
+          outName += inString[i].ToString();
+          isLetter = false;
+          isNextNumber = false;
         }
         else if (
-                  (('A' <= numbox[i]) && (numbox[i] <= 'Z')) ||
-                  (('a' <= numbox[i]) && (numbox[i] <= 'z'))
+                  (('A' <= inString[i]) && (inString[i] <= 'Z')) ||
+                  (('a' <= inString[i]) && (inString[i] <= 'z'))
                 )
         {
-          if (FgNoCheck)
+          if (isLetter)
           {
-            if (isnum)
+            if (isNextNumber)
             {
-              strbox += addstr;
-              addstr = "";
-              isnum = false;
+              outName += outNumb;
+              outNumb = "";
+              isNextNumber = false;
             }
           }
-          strbox += numbox[i].ToString();
-          FgNoCheck = true;
+          outName += inString[i].ToString();
+          isLetter = true;
         }
         else
         {
-          if (addstr.Length > 0)
+          if (outNumb.Length > 0)
           {
-            stFormulaString items = new stFormulaString(addstr, 1);
-            val.Add(items);
-            addstr = "";
+            stFormulaString items = new stFormulaString(outNumb, 1);
+            retList.Add(items);
+            outNumb = "";
           }
-          strbox += numbox[i].ToString();
-          FgNoCheck = false;
+          outName += inString[i].ToString();
+          isLetter = false;
         }
       }
-      if (strbox.Length > 0)
+      if (outName.Length > 0)
       {
-        stFormulaString items = new stFormulaString(strbox, 0);
-        val.Add(items);
+        stFormulaString items = new stFormulaString(outName, 0);
+        retList.Add(items);
       }
-      if (addstr.Length > 0)
+      if (outNumb.Length > 0)
       {
-        stFormulaString items = new stFormulaString(addstr, 1);
-        val.Add(items);
+        stFormulaString items = new stFormulaString(outNumb, 1);
+        retList.Add(items);
       }
 
-      return val;
+      return retList;
     }
 
     /// <summary>
@@ -1023,15 +1023,15 @@ namespace OOXML_WPD_LIB
       if (group == null)
         return ret;
 
-      foreach (object chlidgObj in group.Elements())
+      foreach (object childObj in group.Elements())
       {
-        if (chlidgObj is DocumentFormat.OpenXml.Vml.Shape)
+        if (childObj is DocumentFormat.OpenXml.Vml.Shape)
         {
-          ret = _SubstitutionOfImage_vShape(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Vml.Shape)chlidgObj);
+          ret = _SubstitutionOfImage_vShape(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Vml.Shape)childObj);
         }
-        else if (chlidgObj is DocumentFormat.OpenXml.Vml.Group)
+        else if (childObj is DocumentFormat.OpenXml.Vml.Group)
         {
-          ret = _SubstitutionOfImage_vGroup(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Vml.Group)chlidgObj);
+          ret = _SubstitutionOfImage_vGroup(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Vml.Group)childObj);
         }
         if (ChkFlag != -99 && ret == 1)
           break;
@@ -1266,27 +1266,27 @@ namespace OOXML_WPD_LIB
 
       double[] rect = new double[4];
       bool flag = true;
-      foreach (object chlidgObj in grpSp.Elements())
+      foreach (object childObj in grpSp.Elements())
       {
-        if (chlidgObj is DocumentFormat.OpenXml.Drawing.Pictures.Picture)
+        if (childObj is DocumentFormat.OpenXml.Drawing.Pictures.Picture)
         {
           double offsetX = 0.0d;
           double offsetY = 0.0d;
           double width = 0.0d;
           double height = 0.0d;
-          if (_SubstitutionOfImage_picPicture(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Drawing.Pictures.Picture)chlidgObj, ref offsetX, ref offsetY, ref width, ref height) == 1)
+          if (_SubstitutionOfImage_picPicture(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Drawing.Pictures.Picture)childObj, ref offsetX, ref offsetY, ref width, ref height) == 1)
           {
             _SubstitutionOfImage_SetRect(offsetX, offsetY, width, height, ref rect, flag);
             flag = false;
           }
         }
-        else if (chlidgObj is DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShape)
+        else if (childObj is DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShape)
         {
           double offsetX = 0.0d;
           double offsetY = 0.0d;
           double width = 0.0d;
           double height = 0.0d;
-          if (_SubstitutionOfImage_wpgGroupShape(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShape)chlidgObj, ref offsetX, ref offsetY, ref width, ref height) == 1)
+          if (_SubstitutionOfImage_wpgGroupShape(ImageName, FilePath, Type, ChkFlag, SerialNo, (DocumentFormat.OpenXml.Office2010.Word.DrawingGroup.GroupShape)childObj, ref offsetX, ref offsetY, ref width, ref height) == 1)
           {
             _SubstitutionOfImage_SetRect(offsetX, offsetY, width, height, ref rect, flag);
             flag = false;
