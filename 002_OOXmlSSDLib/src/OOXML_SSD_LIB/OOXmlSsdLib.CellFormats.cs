@@ -203,11 +203,11 @@ namespace OOXML_SSD_LIB
                 cfs = new CellFormats();
                 // 基本となるCellFormatを加えておく。
                 CellFormat cflt = new CellFormat();
-                cflt.NumberFormatId = (DocumentFormat.OpenXml.UInt32Value)0;
-                cflt.FontId = (DocumentFormat.OpenXml.UInt32Value)0;
-                cflt.FillId = (DocumentFormat.OpenXml.UInt32Value)0;
-                cflt.BorderId = (DocumentFormat.OpenXml.UInt32Value)0;
-                cflt.FormatId = (DocumentFormat.OpenXml.UInt32Value)0;
+                cflt.NumberFormatId = 0;
+                cflt.FontId = 0;
+                cflt.FillId = 0;
+                cflt.BorderId = 0;
+                cflt.FormatId = 0;
                 cfs.Append(cflt);
 
                 // 追加
@@ -222,7 +222,7 @@ namespace OOXML_SSD_LIB
             cfs.Append(inCF);
             cfs.Count = DocumentFormat.OpenXml.UInt32Value.FromUInt32((uint)cfs.ChildElements.Count);
 
-            ret = DocumentFormat.OpenXml.Int32Value.FromInt32(cfs.ChildElements.Count) - 1;
+            ret = cfs.ChildElements.Count - 1;
             s.Save();
 
             return ret;
@@ -255,8 +255,8 @@ namespace OOXML_SSD_LIB
             Stylesheet ss = _GetStylesheet(false);
             if (ss == null) return ret;
             if (ss.CellFormats == null) return ret;
-            if ((uint)Index >= ss.CellFormats.Elements<CellFormat>().Count()) return ret;
-            Int32 idx = int.Parse(Index.ToString());
+            if (Index >= ss.CellFormats.Elements<CellFormat>().Count()) return ret;
+            Int32 idx = (int)Index;
             ret = ss.CellFormats.Elements<CellFormat>().ElementAt(idx);
             return ret;
         }
@@ -350,14 +350,14 @@ namespace OOXML_SSD_LIB
                     {
                         DocumentFormat.OpenXml.Spreadsheet.PatternValues pvtmp;
                         pvtmp = xF.PatternFill.PatternType.Value;
-                        if (!pvtmp.Equals((DocumentFormat.OpenXml.Spreadsheet.PatternValues)inFill.PatternFill.PatternType.Value))
+                        if (!pvtmp.Equals(inFill.PatternFill.PatternType.Value))
                         {
                             continue;
                         }
 
                         bool[] chk_flg = new bool[2];
                         pvtmp = inFill.PatternFill.PatternType.Value;
-                        if (pvtmp.Equals((DocumentFormat.OpenXml.Spreadsheet.PatternValues)PatternValues.Solid))
+                        if (pvtmp.Equals(PatternValues.Solid))
                         {
                             chk_flg[1] = true;
                         }

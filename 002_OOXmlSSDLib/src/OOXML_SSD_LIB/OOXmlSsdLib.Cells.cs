@@ -266,8 +266,7 @@ namespace  OOXML_SSD_LIB
 
         public static double GetCellWidthInPixelValue(int colIndex)
         {
-             double result = _GetCellWidthInPixelValue(colIndex);
-            return result;
+            return _GetCellWidthInPixelValue(colIndex);
         }
 
         public void SetCellHeight(int rowIndex, double dHeight)
@@ -429,7 +428,7 @@ namespace  OOXML_SSD_LIB
                     theCell.DataType = new DocumentFormat.OpenXml.EnumValue<DocumentFormat.OpenXml.Spreadsheet.CellValues>(CellValues.SharedString);
                 }
                 else
-                    theCell.DataType = (DocumentFormat.OpenXml.Spreadsheet.CellValues)CellValues.SharedString;
+                    theCell.DataType = CellValues.SharedString;
             }
             else if (nType == 3)
             {
@@ -441,7 +440,7 @@ namespace  OOXML_SSD_LIB
                     theCell.DataType = new DocumentFormat.OpenXml.EnumValue<DocumentFormat.OpenXml.Spreadsheet.CellValues>(CellValues.Date);
                 }
                 else
-                    theCell.DataType = (DocumentFormat.OpenXml.Spreadsheet.CellValues)CellValues.Date;
+                    theCell.DataType = CellValues.Date;
             }
             else
             {
@@ -455,7 +454,7 @@ namespace  OOXML_SSD_LIB
                     theCell.DataType = new DocumentFormat.OpenXml.EnumValue<DocumentFormat.OpenXml.Spreadsheet.CellValues>(CellValues.Number);
                 }
                 else
-                    theCell.DataType = (DocumentFormat.OpenXml.Spreadsheet.CellValues)CellValues.Number;
+                    theCell.DataType = CellValues.Number;
             }
 
             documents[m_curtDocID].worksheetPart.Worksheet.Save();

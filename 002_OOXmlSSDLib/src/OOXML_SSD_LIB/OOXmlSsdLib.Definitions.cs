@@ -16,7 +16,6 @@ using DocumentFormat.OpenXml.Office.CustomUI;
 using DocumentFormat.OpenXml.Office2010.CustomUI;
 using A = DocumentFormat.OpenXml.Drawing;
 using DGP = DocumentFormat.OpenXml.Drawing.Diagrams;
-using DocumentFormat.OpenXml.Packaging;
 
 
 #pragma warning disable CS1591
@@ -288,7 +287,7 @@ namespace OOXML_SSD_LIB {
 		{
 			double nRetVal = 0.0;
 			
-			if( documents[ ( int )m_curtDocID ].DefaultCharWidth <= 0 )
+			if( documents[ m_curtDocID ].DefaultCharWidth <= 0 )
 			{
 				return nRetVal;
 			}
@@ -299,7 +298,7 @@ namespace OOXML_SSD_LIB {
 			}
 
 
-			double dCharWidth = Math.Truncate( documents[ ( int )m_curtDocID ].DefaultCharWidth );	//[規定のフォント幅]
+			double dCharWidth = Math.Truncate( documents[ m_curtDocID ].DefaultCharWidth );	//[規定のフォント幅]
 			nRetVal = Math.Truncate( ( 256 * dWidth + Math.Truncate( 128 / dCharWidth ) ) / 256 * dCharWidth );	//幅（ピクセル
 
 			return nRetVal;
@@ -336,7 +335,7 @@ namespace OOXML_SSD_LIB {
 				//色IDに対応するテーマがないと落ちる
 				try
 				{
-					A.Color2Type theme = documents[ ( int )m_curtDocID ].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[ _GetThemeColorIndex( col.Theme.Value ) ] as A.Color2Type;
+					A.Color2Type theme = documents[ m_curtDocID ].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[ _GetThemeColorIndex( col.Theme.Value ) ] as A.Color2Type;
 					if( theme.RgbColorModelHex != null )
 					{
 						strColor = theme.RgbColorModelHex.Val;

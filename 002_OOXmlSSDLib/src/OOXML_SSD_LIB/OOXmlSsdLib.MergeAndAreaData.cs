@@ -104,7 +104,7 @@ namespace OOXML_SSD_LIB
 
                 // 結合済みリファレンスを走査しながら、重なっていないかをチェックする
                 result = 1;
-                for (int i = 0; i < ((IEnumerable<OpenXmlElement>)mergeCells).Count(); i++)
+                for (int i = 0; i < mergeCells.Count(); i++)
                 {
                     MergeCell mergeCell = mergeCells.Elements<MergeCell>().ElementAt(i);
                     if (mergeCell != null)
@@ -189,7 +189,7 @@ namespace OOXML_SSD_LIB
             {
                 return result;
             }
-            for (int i = 0; i < ((IEnumerable<OpenXmlElement>)mergeCells).Count(); i++)
+            for (int i = 0; i < mergeCells.Count(); i++)
             {
                 MergeCell mergeCell = mergeCells.Elements<MergeCell>().ElementAt(i);
                 if (mergeCell != null)
@@ -268,7 +268,7 @@ namespace OOXML_SSD_LIB
                 }
                 if (refRow == null)
                 {
-                    refRow = new Row() { RowIndex = (UInt32)i };
+                    refRow = new Row() { RowIndex = i };
                     if (refRow == null)
                     {
                         return 0;

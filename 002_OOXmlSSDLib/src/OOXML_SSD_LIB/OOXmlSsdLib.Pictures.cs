@@ -29,7 +29,6 @@ namespace OOXML_SSD_LIB
             try
             {
                 var worksheetPart = documents[m_curtDocID].worksheetPart;
-                var worksheet = worksheetPart.Worksheet;
 
                 DrawingsPart drawingsPart = worksheetPart.DrawingsPart;
                 if (drawingsPart == null)
@@ -69,8 +68,6 @@ namespace OOXML_SSD_LIB
                         {
                             isFound = true;
 
-                            var nonVisualPictureDrawingProperties = nonVisualPictureProperties.NonVisualPictureDrawingProperties;
-
                             break;
                         }
                         else if (ChkFlag == 2 || ChkFlag == 3)
@@ -86,8 +83,6 @@ namespace OOXML_SSD_LIB
 
                             isFound = true;
 
-                            var nonVisualPictureDrawingProperties = nonVisualPictureProperties.NonVisualPictureDrawingProperties;
-
                             break;
                         }
                         else if (ChkFlag == 4)
@@ -97,8 +92,6 @@ namespace OOXML_SSD_LIB
                             if (n == SerialNo)
                             {
                                 isFound = true;
-
-                                var nonVisualPictureDrawingProperties = nonVisualPictureProperties.NonVisualPictureDrawingProperties;
 
                                 break;
                             }

@@ -117,7 +117,7 @@ namespace OOXML_SSD_LIB
             {
                 modulo = (dividend - 1) % 26;
                 colName = Convert.ToChar(65 + modulo).ToString() + colName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return colName;
@@ -342,7 +342,7 @@ namespace OOXML_SSD_LIB
                      {
                          cell.CellReference = new StringValue(cell.CellReference.Value.Replace(oldRowIndex, newRowIndex));
                      }
-                     existrow.RowIndex = (uint)(rowIndex);  //update row index   
+                     existrow.RowIndex = rowIndex;  //update row index   
                  }
              }
              else
@@ -366,7 +366,7 @@ namespace OOXML_SSD_LIB
                      {
                          cell.CellReference = new StringValue(cell.CellReference.Value.Replace(oldRowIndex, newRowIndex));
                      }
-                     existrow.RowIndex = (uint)(rowIndex);  //update row index
+                     existrow.RowIndex = rowIndex;  //update row index
                  }
 
                  sheetData.InsertBefore(existrow, newrow);

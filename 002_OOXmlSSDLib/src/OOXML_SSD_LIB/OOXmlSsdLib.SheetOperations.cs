@@ -148,11 +148,11 @@ namespace OOXML_SSD_LIB
 
                                                 for (int cnt = 0; cnt < 3; cnt++)
                                                 {
-                                                    tint_calc[cnt] = (double)Convert.ToInt32(pCol[nCnt].Substring((cnt * 2), 2), 16);
+                                                    tint_calc[cnt] = Convert.ToInt32(pCol[nCnt].Substring((cnt * 2), 2), 16);
 
                                                     if (tint < 0)
                                                     {
-                                                        tint_calc[cnt] = (double)tint_calc[cnt] * (1.0 + tint);
+                                                        tint_calc[cnt] = tint_calc[cnt] * (1.0 + tint);
                                                     }
                                                     else if (tint > 0)
                                                     {
@@ -840,23 +840,23 @@ namespace OOXML_SSD_LIB
             switch (srcType)
             {
                 case 0:
-                    TempVal = ((double)srcVal / 0.0254) * 914400;
+                    TempVal = (srcVal / 0.0254) * 914400;
                     break;
                 case 1:
-                    TempVal = ((double)srcVal / 2.54) * 914400;
+                    TempVal = (srcVal / 2.54) * 914400;
                     break;
                 case 2:
-                    TempVal = ((double)srcVal / 25.4) * 914400;
+                    TempVal = (srcVal / 25.4) * 914400;
                     break;
                 case 3:
-                    TempVal = ((double)srcVal / 1) * 914400;
+                    TempVal = (srcVal / 1) * 914400;
                     break;
                 case 4:
-                    TempVal = ((double)srcVal / 1) * 12700;
+                    TempVal = (srcVal / 1) * 12700;
                     break;
                 case 5:
                     if (gamen_dpi == 0) return 0;
-                    TempVal = ((double)srcVal / gamen_dpi) * 914400;
+                    TempVal = (srcVal / gamen_dpi) * 914400;
                     break;
                 case 6://4.2.0.32
                     TempVal = srcVal;

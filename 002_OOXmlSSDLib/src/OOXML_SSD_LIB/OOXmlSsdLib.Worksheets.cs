@@ -230,7 +230,7 @@ namespace OOXML_SSD_LIB
                 }
                 else
                 {
-                  ValIdx.Add(int.Parse(srcCell.InnerText.ToString()));
+                  ValIdx.Add(int.Parse(srcCell.InnerText));
                 }
               }
             }
@@ -315,7 +315,7 @@ namespace OOXML_SSD_LIB
 
                     m_curtDocID = 1;
 
-                    CellFormat newCellFormat = (CellFormat)((CellFormat)srcCellFormat).CloneNode(true);
+                    CellFormat newCellFormat = (CellFormat)srcCellFormat.CloneNode(true);
                                        
                     if (newCellFormat != null)
                     {
