@@ -1,4 +1,4 @@
-#region Using derivatives
+#region Using directives
 
 using System;
 using System.Text;
@@ -289,7 +289,7 @@ namespace OOXML_SSD_LIB
                                             continue;
                                         }
                                         if ((tag.Length == 2) && (string.Compare(tag, "mm") == 0)) {
-                                            timeType = 0x15;
+                                            timeType = 21;
                                             tmp = tmp + "[mm]";
                                             fIdx = index + 1;
                                             continue;
@@ -301,7 +301,7 @@ namespace OOXML_SSD_LIB
                                             continue;
                                         }
                                         if ((tag.Length == 2) && (string.Compare(tag, "ss") == 0)) {
-                                            timeType = 0x1f;
+                                            timeType = 31;
                                             tmp = tmp + "[ss]";
                                             fIdx = index + 1;
                                             continue;
@@ -311,7 +311,7 @@ namespace OOXML_SSD_LIB
                                             (string.Compare(tag, "$-F800") != 0) &&
                                             (string.Compare(tag, "$-F400") != 0)
                                             ) {
-                                            LCID = Convert.ToInt32(tag.Substring(tag.IndexOf("$-") + 2), 0x10);
+                                            LCID = Convert.ToInt32(tag.Substring(tag.IndexOf("$-") + 2), 16);
                                         }
                                     }
                                     if (fIdx < valueL) {
@@ -330,19 +330,19 @@ namespace OOXML_SSD_LIB
                                     dataType = 2;
                                 }
 
-                                string[] englishSaucerPattern = new[] {
+                                string[] excelDatePattern = new[] {
                                     "aaaa", "aaa", "yyyy", "ee",
                                     "e", "mmmmm", "mmmm", "mmm"
                                 };
-                                string[] legalSquarePattern = new[] {
+                                string[] netDatePattern = new[] {
                                     "dddd", "ddd", "yyyy", "yy",
                                     "y", "MMM", "MMMM", "MMM"
                                 };
                                 if ((format.IndexOf("yy") >= 0) && (dataType == 3)) {
                                     dataType = 1;
                                 }
-                                for (fIdx = 0; fIdx < englishSaucerPattern.Length; fIdx++) {
-                                    pos = format.IndexOf(englishSaucerPattern[fIdx], StringComparison.Ordinal);
+                                for (fIdx = 0; fIdx < excelDatePattern.Length; fIdx++) {
+                                    pos = format.IndexOf(excelDatePattern[fIdx], StringComparison.Ordinal);
                                     if (pos >= 0) {
                                         if ((fIdx == 0) || (fIdx == 1) || (fIdx == 3) || (fIdx == 4)) {
                                             LCID = 0x411;
@@ -356,7 +356,7 @@ namespace OOXML_SSD_LIB
                                         if (dataType == 3) {
                                             dataType = 1;
                                         }
-                                        format = format.Replace(englishSaucerPattern[fIdx], legalSquarePattern[fIdx]);
+                                        format = format.Replace(excelDatePattern[fIdx], netDatePattern[fIdx]);
                                     }
                                 }
                                 if (format.IndexOf("g") >= 0) {
@@ -365,11 +365,11 @@ namespace OOXML_SSD_LIB
                                     }
                                     LCID = 0x411;
                                 }
-                                string[] forwardSlashToPattern = new[] {"AM/PM", "A/P", "hh", "h"};
-                                string[] casinoQuotePattern = new[] {"tt", "t", "HH", "H"};
+                                string[] excelTimePattern = new[] {"AM/PM", "A/P", "hh", "h"};
+                                string[] netTimePattern = new[] {"tt", "t", "HH", "H"};
                                 bool ampmFlag = false;
-                                for (fIdx = 0; fIdx < forwardSlashToPattern.Length; fIdx++) {
-                                    pos = format.IndexOf(forwardSlashToPattern[fIdx], StringComparison.Ordinal);
+                                for (fIdx = 0; fIdx < excelTimePattern.Length; fIdx++) {
+                                    pos = format.IndexOf(excelTimePattern[fIdx], StringComparison.Ordinal);
                                     if (pos >= 0) {
                                         if (fIdx <= 1) {
                                             ampmFlag = true;
@@ -379,7 +379,7 @@ namespace OOXML_SSD_LIB
                                         if (dataType == 3) {
                                             dataType = 2;
                                         }
-                                        format = format.Replace(forwardSlashToPattern[fIdx], casinoQuotePattern[fIdx]);
+                                        format = format.Replace(excelTimePattern[fIdx], netTimePattern[fIdx]);
                                     }
                                 }
 
@@ -540,11 +540,11 @@ namespace OOXML_SSD_LIB
                                                         .GetValue(culture.DateTimeFormat, null);
                                                     DateTimeFormatInfo dateTimeFormatInfo = culture.DateTimeFormat;
                                                     dateTimeFormatInfo.Calendar = culture.DateTimeFormat.Calendar;
-                                                    int year = dateTimeFormatInfo.Calendar.GetEra(time);
-                                                    if (year <= eraNames.Length) {
+                                                    int era = dateTimeFormatInfo.Calendar.GetEra(time);
+                                                    if (era <= eraNames.Length) {
                                                         format = formatCode.Replace("g", "[++]");
                                                         strTextValue = time.ToString(format, culture);
-                                                        strTextValue = strTextValue.Replace("[++]", eraNames[year - 1]);
+                                                        strTextValue = strTextValue.Replace("[++]", eraNames[era - 1]);
                                                     }else {
                                                         strTextValue = time.ToString(formatCode, culture);
                                                     }
@@ -596,7 +596,7 @@ namespace OOXML_SSD_LIB
                                                     }
 
                                                     case 20:
-                                                    case 0x15: {
+                                                    case 21: {
                                                         l = (int) OAtime.TotalMinutes;
                                                         if (timeType == 20) {
                                                             formatCode = formatCode.Replace("[m]", l.ToString());
@@ -609,7 +609,7 @@ namespace OOXML_SSD_LIB
                                                     }
 
                                                     case 30:
-                                                    case 0x1f: {
+                                                    case 31: {
                                                         l = (int) OAtime.TotalSeconds;
                                                         if (timeType == 30) {
                                                             formatCode = formatCode.Replace("[s]", l.ToString());
