@@ -475,12 +475,12 @@ namespace OOXML_SSD_LIB
             Cell cel = _InsertCellInWorksheet(_GetColumnName(colIndex), rowIndex, -1);
             if (cel == null) return (0);
 
-            int nFontStyleID = Type;
+            int nNumFormatID = Type;
 
             //新たに作成する
-            nFontStyleID = AddNumberFormat(nFontStyleID);
+            nNumFormatID = AddNumberFormat(nNumFormatID);
 
-            if (nFontStyleID == -1) return (0);
+            if (nNumFormatID == -1) return (0);
 
             CellFormat cFormat = null;
             {
@@ -493,8 +493,8 @@ namespace OOXML_SSD_LIB
                     cFormat = new CellFormat();
             }
             if (cFormat == null) return (0);
-            cFormat.NumberFormatId = (UInt32)nFontStyleID;
-            cFormat.ApplyNumberFormat = (nFontStyleID == 0) ? false : true;
+            cFormat.NumberFormatId = (UInt32)nNumFormatID;
+            cFormat.ApplyNumberFormat = (nNumFormatID == 0) ? false : true;
             Int32 nStyleID = _AddCellFormat(cFormat, true);
 
             if (nStyleID == -1) return (0);

@@ -176,24 +176,24 @@ namespace  OOXML_SSD_LIB
                 double dWidth2 = dWidth;
                 if (dWidth > 0.0)
                 {
-                    double m_DefaultCharWidth = documents[m_curtDocID].DefaultCharWidth;
-                    if (m_DefaultCharWidth <= 0.0)
-                        m_DefaultCharWidth = 8.0;
+                    double defaultCharWidth = documents[m_curtDocID].DefaultCharWidth;
+                    if (defaultCharWidth <= 0.0)
+                        defaultCharWidth = 8.0;
                     if (dWidth < 1.0)
                     {
-                        double wUnit = 1.0 / (m_DefaultCharWidth + 5);
-                        int max = (int)(m_DefaultCharWidth + 0.9) + 5;
+                        double wUnit = 1.0 / (defaultCharWidth + 5);
+                        int max = (int)(defaultCharWidth + 0.9) + 5;
                         int nWidth = 1;
                         for (; nWidth < max; ++nWidth)
                         {
                             if (dWidth <= nWidth * wUnit)
                                 break;
                         }
-                        dWidth2 = Math.Floor(nWidth / m_DefaultCharWidth * 256) / 256;
+                        dWidth2 = Math.Floor(nWidth / defaultCharWidth * 256) / 256;
                     }
                     else
                     {
-                        dWidth2 = Math.Floor((dWidth2 * m_DefaultCharWidth + 5) / m_DefaultCharWidth * 256) / 256;
+                        dWidth2 = Math.Floor((dWidth2 * defaultCharWidth + 5) / defaultCharWidth * 256) / 256;
                     }
                 }
                 column.Width = dWidth2;
@@ -211,12 +211,12 @@ namespace  OOXML_SSD_LIB
             if (dWidth > 0.0)
             {
                 double pixels = UnitConversion(4, dWidth, 5, 96.0);
-                double m_DefaultCharWidth = documents[m_curtDocID].DefaultCharWidth;
-                if (m_DefaultCharWidth <= 0.0)
-                    m_DefaultCharWidth = 8.0;
+                double defaultCharWidth = documents[m_curtDocID].DefaultCharWidth;
+                if (defaultCharWidth <= 0.0)
+                    defaultCharWidth = 8.0;
 
                 double dActual2 = 1.0;
-                int max = (int)(m_DefaultCharWidth + 0.9) + 5;
+                int max = (int)(defaultCharWidth + 0.9) + 5;
                 if (pixels < max)
                 {
                     double wUnit = 1.0 / max;
@@ -224,7 +224,7 @@ namespace  OOXML_SSD_LIB
                 }
                 else
                 {
-                    dActual2 = Math.Floor(((pixels - 5) / m_DefaultCharWidth * 100) + 0.5) / 100;
+                    dActual2 = Math.Floor(((pixels - 5) / defaultCharWidth * 100) + 0.5) / 100;
                 }
 
                 if (dActual2 < 0)

@@ -42,7 +42,7 @@ namespace OOXML_SSD_LIB
                     return nRes;
                 }
 
-                int n = 0;
+                int pictureCount = 0;
 
                 string imageName = "";
 
@@ -87,9 +87,9 @@ namespace OOXML_SSD_LIB
                         }
                         else if (ChkFlag == 4)
                         {
-                            n++;
+                            pictureCount++;
 
-                            if (n == SerialNo)
+                            if (pictureCount == SerialNo)
                             {
                                 isFound = true;
 
@@ -217,13 +217,13 @@ namespace OOXML_SSD_LIB
                                     {
                                         ImagePart newImagePart = null;
 
-                                        int n2 = _GetNumberOfSameImage(imageName);
+                                        int sameImageCount = _GetNumberOfSameImage(imageName);
 
-                                        if (n2 == 0)
+                                        if (sameImageCount == 0)
                                         {
                                             continue;
                                         }
-                                        else if (n2 == 1)
+                                        else if (sameImageCount == 1)
                                         {
                                             //	同じ図形を使っているのが1つだけの場合は、図形を置換する
                                             drawingsPart.DeletePart(imagePart);
@@ -292,7 +292,7 @@ namespace OOXML_SSD_LIB
 
                                                     //	縦横比を維持してリサイズする
                                                     {
-                                                        int[] n3 = new int[2];
+                                                        int[] markerId = new int[2];
 
                                                         if (((double)cx / cy) > (((double)pCAnchor.Extent.Cx) / pCAnchor.Extent.Cy))
                                                         {
@@ -305,34 +305,34 @@ namespace OOXML_SSD_LIB
 
                                                             pCAnchor.Extent.Cy = cy;
 
-                                                            n3[0] = int.Parse(pMarkerType.RowId.Text);
+                                                            markerId[0] = int.Parse(pMarkerType.RowId.Text);
 
-                                                            int i = n3[0];
+                                                            int i = markerId[0];
 
-                                                            long n6 = new_RowOffset;
+                                                            long restOffset = new_RowOffset;
 
-                                                            while (n6 > 0)
+                                                            while (restOffset > 0)
                                                             {
                                                                 long cy2 = (long)Math.Truncate((GetCellHeight(i + 1)) * 12700);
 
-                                                                if (i == n3[0])
+                                                                if (i == markerId[0])
                                                                 {
                                                                     cy2 -= long.Parse(pMarkerType.RowOffset.Text);
                                                                 }
 
-                                                                if (cy2 >= n6)
+                                                                if (cy2 >= restOffset)
                                                                 {
-                                                                    if (i == n3[0])
+                                                                    if (i == markerId[0])
                                                                     {
-                                                                        n6 += long.Parse(pMarkerType.RowOffset.Text);
+                                                                        restOffset += long.Parse(pMarkerType.RowOffset.Text);
                                                                     }
 
                                                                     pMarkerType.RowId.Text = i.ToString();
-                                                                    pMarkerType.RowOffset.Text = n6.ToString();
+                                                                    pMarkerType.RowOffset.Text = restOffset.ToString();
                                                                     break;
                                                                 }
 
-                                                                n6 -= cy2;
+                                                                restOffset -= cy2;
                                                                 i++;
                                                             }
                                                         }
@@ -347,34 +347,34 @@ namespace OOXML_SSD_LIB
 
                                                             pCAnchor.Extent.Cx = cx;
 
-                                                            n3[0] = int.Parse(pMarkerType.ColumnId.Text);
+                                                            markerId[0] = int.Parse(pMarkerType.ColumnId.Text);
 
-                                                            int i = n3[0];
+                                                            int i = markerId[0];
 
-                                                            long n6 = new_ColumnOffset;
+                                                            long restOffset = new_ColumnOffset;
 
-                                                            while (n6 > 0)
+                                                            while (restOffset > 0)
                                                             {
                                                                 long cx2 = (long)Math.Truncate(_GetCellWidthInPixelValue(i + 1) / DpiFactor * 914400);
 
-                                                                if (i == n3[0])
+                                                                if (i == markerId[0])
                                                                 {
                                                                     cx2 -= long.Parse(pMarkerType.ColumnOffset.Text);
                                                                 }
 
-                                                                if (cx2 >= n6)
+                                                                if (cx2 >= restOffset)
                                                                 {
-                                                                    if (i == n3[0])
+                                                                    if (i == markerId[0])
                                                                     {
-                                                                        n6 += long.Parse(pMarkerType.ColumnOffset.Text);
+                                                                        restOffset += long.Parse(pMarkerType.ColumnOffset.Text);
                                                                     }
 
                                                                     pMarkerType.ColumnId.Text = i.ToString();
-                                                                    pMarkerType.ColumnOffset.Text = n6.ToString();
+                                                                    pMarkerType.ColumnOffset.Text = restOffset.ToString();
                                                                     break;
                                                                 }
 
-                                                                n6 -= cx2;
+                                                                restOffset -= cx2;
                                                                 i++;
                                                             }
                                                         }
@@ -403,29 +403,29 @@ namespace OOXML_SSD_LIB
                                                 {
                                                     //	縦横比を維持してリサイズする
                                                     {
-                                                        int[] n3 = new int[2];
+                                                        int[] markerId = new int[2];
 
                                                         long org_cx = 0;
                                                         long org_cy = 0;
 
-                                                        n3[0] = int.Parse(pFMarker.ColumnId.Text);
-                                                        n3[1] = int.Parse(pTMarker.ColumnId.Text);
+                                                        markerId[0] = int.Parse(pFMarker.ColumnId.Text);
+                                                        markerId[1] = int.Parse(pTMarker.ColumnId.Text);
 
-                                                        if (n3[0] == n3[1])
+                                                        if (markerId[0] == markerId[1])
                                                         {
                                                             org_cx = ((long.Parse(pTMarker.ColumnOffset.Text)) - (long.Parse(pFMarker.ColumnOffset.Text)));
                                                         }
                                                         else
                                                         {
-                                                            for (int i = n3[0]; i <= n3[1]; i++)
+                                                            for (int i = markerId[0]; i <= markerId[1]; i++)
                                                             {
                                                                 long cx2 = (long)Math.Truncate(_GetCellWidthInPixelValue(i + 1) * 914400.0 / DpiFactor);
 
-                                                                if (i == n3[0])
+                                                                if (i == markerId[0])
                                                                 {
                                                                     cx2 -= long.Parse(pFMarker.ColumnOffset.Text);
                                                                 }
-                                                                else if (i == n3[1])
+                                                                else if (i == markerId[1])
                                                                 {
                                                                     cx2 = long.Parse(pTMarker.ColumnOffset.Text);
                                                                 }
@@ -434,24 +434,24 @@ namespace OOXML_SSD_LIB
                                                             }
                                                         }
 
-                                                        n3[0] = int.Parse(pFMarker.RowId.Text);
-                                                        n3[1] = int.Parse(pTMarker.RowId.Text);
+                                                        markerId[0] = int.Parse(pFMarker.RowId.Text);
+                                                        markerId[1] = int.Parse(pTMarker.RowId.Text);
 
-                                                        if (n3[0] == n3[1])
+                                                        if (markerId[0] == markerId[1])
                                                         {
                                                             org_cy = (long.Parse(pTMarker.RowOffset.Text) - long.Parse(pFMarker.RowOffset.Text));
                                                         }
                                                         else
                                                         {
-                                                            for (int i = n3[0]; i <= n3[1]; i++)
+                                                            for (int i = markerId[0]; i <= markerId[1]; i++)
                                                             {
                                                                 long cy2 = (long)Math.Truncate((GetCellHeight(i + 1)) * 12700);
 
-                                                                if (i == n3[0])
+                                                                if (i == markerId[0])
                                                                 {
                                                                     cy2 -= long.Parse(pFMarker.RowOffset.Text);
                                                                 }
-                                                                else if (i == n3[1])
+                                                                else if (i == markerId[1])
                                                                 {
                                                                     cy2 = long.Parse(pTMarker.RowOffset.Text);
                                                                 }
@@ -469,43 +469,43 @@ namespace OOXML_SSD_LIB
 
                                                             for (int j = 0; j < 2; j++)
                                                             {
-                                                                n3[0] = int.Parse(pFMarker.RowId.Text);
+                                                                markerId[0] = int.Parse(pFMarker.RowId.Text);
 
-                                                                int i = n3[0];
+                                                                int i = markerId[0];
 
-                                                                long n6 = (j == 0 ? new_RowOffset : cy);
+                                                                long restOffset = (j == 0 ? new_RowOffset : cy);
 
-                                                                while (n6 > 0)
+                                                                while (restOffset > 0)
                                                                 {
                                                                     long cy2 = (long)Math.Truncate((GetCellHeight(i + 1)) * 12700);
 
-                                                                    if (i == n3[0])
+                                                                    if (i == markerId[0])
                                                                     {
                                                                         cy2 -= long.Parse(pFMarker.RowOffset.Text);
                                                                     }
 
-                                                                    if (cy2 >= n6)
+                                                                    if (cy2 >= restOffset)
                                                                     {
-                                                                        if (i == n3[0])
+                                                                        if (i == markerId[0])
                                                                         {
-                                                                            n6 += long.Parse(pFMarker.RowOffset.Text);
+                                                                            restOffset += long.Parse(pFMarker.RowOffset.Text);
                                                                         }
 
                                                                         if (j == 0)
                                                                         {
                                                                             pFMarker.RowId.Text = i.ToString();
-                                                                            pFMarker.RowOffset.Text = n6.ToString();
+                                                                            pFMarker.RowOffset.Text = restOffset.ToString();
                                                                             break;
                                                                         }
                                                                         else
                                                                         {
                                                                             pTMarker.RowId.Text = i.ToString();
-                                                                            pTMarker.RowOffset.Text = n6.ToString();
+                                                                            pTMarker.RowOffset.Text = restOffset.ToString();
                                                                             break;
                                                                         }
                                                                     }
 
-                                                                    n6 -= cy2;
+                                                                    restOffset -= cy2;
                                                                     i++;
                                                                 }
                                                             }
@@ -519,43 +519,43 @@ namespace OOXML_SSD_LIB
 
                                                             for (int j = 0; j < 2; j++)
                                                             {
-                                                                n3[0] = int.Parse(pFMarker.ColumnId.Text);
+                                                                markerId[0] = int.Parse(pFMarker.ColumnId.Text);
 
-                                                                int i = n3[0];
+                                                                int i = markerId[0];
 
-                                                                long n6 = (j == 0 ? new_ColumnOffset : cx);
+                                                                long restOffset = (j == 0 ? new_ColumnOffset : cx);
 
-                                                                while (n6 > 0)
+                                                                while (restOffset > 0)
                                                                 {
                                                                     long cx2 = (long)Math.Truncate(_GetCellWidthInPixelValue(i + 1) / DpiFactor * 914400);
 
-                                                                    if (i == n3[0])
+                                                                    if (i == markerId[0])
                                                                     {
                                                                         cx2 -= long.Parse(pFMarker.ColumnOffset.Text);
                                                                     }
 
-                                                                    if (cx2 >= n6)
+                                                                    if (cx2 >= restOffset)
                                                                     {
-                                                                        if (i == n3[0])
+                                                                        if (i == markerId[0])
                                                                         {
-                                                                            n6 += long.Parse(pFMarker.ColumnOffset.Text);
+                                                                            restOffset += long.Parse(pFMarker.ColumnOffset.Text);
                                                                         }
 
                                                                         if (j == 0)
                                                                         {
                                                                             pFMarker.ColumnId.Text = i.ToString();
-                                                                            pFMarker.ColumnOffset.Text = n6.ToString();
+                                                                            pFMarker.ColumnOffset.Text = restOffset.ToString();
                                                                             break;
                                                                         }
                                                                         else
                                                                         {
                                                                             pTMarker.ColumnId.Text = i.ToString();
-                                                                            pTMarker.ColumnOffset.Text = n6.ToString();
+                                                                            pTMarker.ColumnOffset.Text = restOffset.ToString();
                                                                             break;
                                                                         }
                                                                     }
 
-                                                                    n6 -= cx2;
+                                                                    restOffset -= cx2;
                                                                     i++;
                                                                 }
                                                             }
@@ -566,17 +566,17 @@ namespace OOXML_SSD_LIB
                                                 {
                                                     //	セルの左上の座標を元にして再配置する
                                                     {
-                                                        int[] n3 = new int[2];
+                                                        int[] markerId = new int[2];
 
-                                                        n3[0] = int.Parse(pFMarker.ColumnId.Text);
+                                                        markerId[0] = int.Parse(pFMarker.ColumnId.Text);
 
-                                                        int i = n3[0];
+                                                        int i = markerId[0];
 
                                                         while (cx > 0)
                                                         {
                                                             long cx2 = (long)Math.Truncate(_GetCellWidthInPixelValue(i + 1) / DpiFactor * 914400);
 
-                                                            if (i == n3[0])
+                                                            if (i == markerId[0])
                                                             {
                                                                 cx2 -= long.Parse(pFMarker.ColumnOffset.Text);
                                                             }
@@ -598,15 +598,15 @@ namespace OOXML_SSD_LIB
                                                             i++;
                                                         }
 
-                                                        n3[0] = int.Parse(pFMarker.RowId.Text);
+                                                        markerId[0] = int.Parse(pFMarker.RowId.Text);
 
-                                                        i = n3[0];
+                                                        i = markerId[0];
 
                                                         while (cy > 0)
                                                         {
                                                             long cy2 = (long)Math.Truncate((GetCellHeight(i + 1)) * 12700);
 
-                                                            if (i == n3[0])
+                                                            if (i == markerId[0])
                                                             {
                                                                 cy2 -= long.Parse(pFMarker.RowOffset.Text);
                                                             }

@@ -90,21 +90,21 @@ namespace OOXML_SSD_LIB
 
                                 for (nCnt = 0; nCnt < 2; nCnt++)
                                 {
-                                    ColorType colra;
+                                    ColorType fillColor;
                                     if (nCnt == 0)
                                     {
-                                        colra = patternType.ForegroundColor;
+                                        fillColor = patternType.ForegroundColor;
                                     }
                                     else
                                     {
-                                        colra = patternType.BackgroundColor;
+                                        fillColor = patternType.BackgroundColor;
                                     }
 
-                                    if (colra != null)
+                                    if (fillColor != null)
                                     {
                                         pCol[nCnt] = "000000";
 
-                                        if ((colra.Auto != null) && (colra.Auto == true))
+                                        if ((fillColor.Auto != null) && (fillColor.Auto == true))
                                         {
                                             //色付きデフォルト
                                             pCol[nCnt] = Drawing.SystemColors.WindowText.A.ToString("X02");
@@ -113,22 +113,22 @@ namespace OOXML_SSD_LIB
                                             pCol[nCnt] += Drawing.SystemColors.WindowText.B.ToString("X02");
                                         }
 
-                                        if (colra.Rgb != null)
-                                            pCol[nCnt] = colra.Rgb.Value;
+                                        if (fillColor.Rgb != null)
+                                            pCol[nCnt] = fillColor.Rgb.Value;
 
-                                        if (colra.Indexed != null)
+                                        if (fillColor.Indexed != null)
                                         {
-                                            if (_GetIndexedColorValue((int)colra.Indexed.Value, ref pCol[nCnt]) == 1)
+                                            if (_GetIndexedColorValue((int)fillColor.Indexed.Value, ref pCol[nCnt]) == 1)
                                             {
                                                 continue;
                                             }
                                         }
 
-                                        if (colra.Theme != null)
+                                        if (fillColor.Theme != null)
                                         {
                                             try
                                             {
-                                                A.Color2Type themeColor = (A.Color2Type)documents[m_curtDocID].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[_GetThemeColorIndex(colra.Theme.Value)];
+                                                A.Color2Type themeColor = (A.Color2Type)documents[m_curtDocID].workbookPart.ThemePart.Theme.ThemeElements.ColorScheme.ChildElements[_GetThemeColorIndex(fillColor.Theme.Value)];
                                                 if (themeColor.RgbColorModelHex != null)
                                                     pCol[nCnt] = themeColor.RgbColorModelHex.Val;
                                             }
@@ -138,9 +138,9 @@ namespace OOXML_SSD_LIB
                                             }
                                         }
 
-                                        if (colra.Tint != null)
+                                        if (fillColor.Tint != null)
                                         {
-                                            tint = colra.Tint.Value;
+                                            tint = fillColor.Tint.Value;
 
                                             if ((tint != 0) && (pCol[nCnt].Length >= 6))
                                             {
