@@ -217,7 +217,7 @@ namespace OOXML_SSD_LIB
         }
 
         /// <summary>
-        /// エリアデータを構成するセシピ書式設定クラスを初期化する
+        /// エリアデータを構成するセル書式設定クラスを初期化する
         /// </summary>
         public static int InitAreaData(int ColumnIndx, int RowIndx, int ColCnt, int RowCnt)
         {
@@ -581,7 +581,7 @@ namespace OOXML_SSD_LIB
         }
 
         /// <summary>
-        /// セシピ内部データ管理クラスを解放する
+        /// セル内部データ管理クラスを解放する
         /// </summary>
         public static void FinAreaData()
         {
