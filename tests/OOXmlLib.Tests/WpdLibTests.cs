@@ -1,10 +1,13 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DocumentFormat.OpenXml.Packaging;
 using OOXML_WPD_LIB;
 using Xunit;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 using A = DocumentFormat.OpenXml.Drawing;
+using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
 
 public class WpdLibTests
 {
@@ -36,6 +39,12 @@ public class WpdLibTests
         Assert.Equal("new", CellText(path, 1, 1, 1));
 
         Assert.Equal(0, lib.Open(Path.Combine(dir, "missing.docx"), true));
+
+        // Create closes the document still open
+        Assert.Equal(1, lib.Open(path, true));
+        Assert.Equal(1, lib.Create(Path.Combine(dir, "next.docx")));
+        File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        lib.Close();
     }
 
     [Fact]
@@ -88,17 +97,18 @@ public class WpdLibTests
     public void W4_InsertCopiedRow()
     {
         string path = Path.Combine(Make.Dir(), "t.docx");
-        Make.Docx(path, new[] { new W.Table(Make.Row("first"), Make.Row("second"), FieldRow("sum", " =A2+B3 ")) });
+        Make.Docx(path, new[] { new W.Table(Make.Row("first"), Make.Row("second"), FieldRow("sum", " =A2+B3 "), FieldRow("label", " =\"x\"&A2 ")) });
         var lib = new OOXmlWpdLib();
         lib.Open(path, true);
         Assert.Equal(1, OOXmlWpdLib.InsertRow(2, 1));
         Assert.Equal(0, OOXmlWpdLib.InsertRow(2, 9));
-        Assert.Equal(4, lib.GetRowCount());
+        Assert.Equal(5, lib.GetRowCount());
         lib.UpdateSave();
         lib.Close();
         Assert.Equal("first", CellText(path, 1, 2, 1));
         Assert.Equal("second", CellText(path, 1, 3, 1));
         Assert.Equal(" =A3+B4 ", Field(path, 4));
+        Assert.Equal(" =\"x\"&A3 ", Field(path, 5));
     }
 
     [Fact]
@@ -192,5 +202,50 @@ public class WpdLibTests
         Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(img)), data[0]);
         Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(old)), data[1]);
         Assert.Equal(2, parts);
+    }
+
+    // a floating picture placed by alignment, replaced by an icon; a VML picture sized in fractional points, on a comma-decimal machine
+    [Fact]
+    public void W5_AnchoredAndVmlPictures()
+    {
+        string dir = Make.Dir();
+        string path = Path.Combine(dir, "p.docx");
+        string img = Make.Png(dir, "new.png", 40, 20), icon = Path.Combine(dir, "new.ico");
+        using (var bmp = new System.Drawing.Bitmap(16, 8))
+        using (var ico = System.Drawing.Icon.FromHandle(bmp.GetHicon()))
+        using (var fs = File.Create(icon)) ico.Save(fs);
+        Make.Docx(path, new W.Table[0], Make.Png(dir, "old1.png", 10, 10), Make.Png(dir, "old2.png", 12, 12));
+        using (var doc = WordprocessingDocument.Open(path, true))
+        {
+            var inlines = doc.MainDocumentPart.Document.Descendants<DW.Inline>().ToList();
+            inlines[0].Parent.ReplaceChild(new DW.Anchor(
+                new DW.HorizontalPosition(new DW.HorizontalAlignment("center")), new DW.VerticalPosition(new DW.VerticalAlignment("top")),
+                inlines[0].Extent.CloneNode(true), inlines[0].DocProperties.CloneNode(true), inlines[0].Graphic.CloneNode(true)), inlines[0]);
+            string id = inlines[1].Descendants<A.Blip>().First().Embed;
+            inlines[1].Parent.Parent.ReplaceChild(new W.Picture(new DocumentFormat.OpenXml.Vml.Shape(new DocumentFormat.OpenXml.Vml.ImageData { RelationshipId = id })
+                { Id = "vml", Style = "width:100pt;height:50.5pt" }), inlines[1].Parent);
+        }
+        var lib = new OOXmlWpdLib();
+        lib.Open(path, true);
+        Assert.Equal(1, OOXmlWpdLib.SubstitutionOfImage("Picture 1", icon, 2, 2));
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        try
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(1, OOXmlWpdLib.SubstitutionOfImage("vml", img, 2, 2));
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
+        lib.Close();
+
+        using (var doc = WordprocessingDocument.Open(path, false))
+        {
+            var anchor = doc.MainDocumentPart.Document.Descendants<DW.Anchor>().Single();
+            Assert.Equal(495000, anchor.Extent.Cy.Value);
+            Assert.Equal("image/x-icon", doc.MainDocumentPart.GetPartById(anchor.Descendants<A.Blip>().Single().Embed).ContentType);
+            Assert.StartsWith("width:100pt;height:50pt;left:0;top:0.33", doc.MainDocumentPart.Document.Descendants<DocumentFormat.OpenXml.Vml.Shape>().Single().Style.Value);
+        }
     }
 }

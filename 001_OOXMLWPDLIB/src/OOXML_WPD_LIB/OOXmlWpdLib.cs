@@ -47,13 +47,13 @@ namespace OOXML_WPD_LIB
               m_curtTableNO = 1;
             else
               m_curtTableNO = 0;
+            ret = 1;
           }
           else
           {
             ret = 0;
           }
         }
-        ret = 1;
       }
       catch
       {
@@ -70,6 +70,7 @@ namespace OOXML_WPD_LIB
     public int Create(string filepath)
     {
       int ret = 0;
+      if (m_Document != null) Close();
       try
       {
         m_Document = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Create(filepath, DocumentFormat.OpenXml.WordprocessingDocumentType.Document);
@@ -537,6 +538,8 @@ namespace OOXML_WPD_LIB
         if (isQuotation)
         {
           outName += inString[i].ToString();
+          if (inString[i] == '\"')
+            isQuotation = false;
         }
         else if (Char.IsNumber(inString, i))
         {
@@ -729,7 +732,8 @@ namespace OOXML_WPD_LIB
           Uri uri = new Uri("/word/media/" + srcFilePath, UriKind.Relative);
           if (uri == null)
             break;
-          string contentType = "image/" + _GetImageType(FilePath).ToString();
+          string imageType = _GetImageType(FilePath).ToString().ToLower();
+          string contentType = "image/" + ((imageType == "emf" || imageType == "wmf" || imageType == "icon" || imageType == "pcx") ? "x-" : "") + imageType;
           System.IO.Packaging.PackagePart package = m_Document.Package.CreatePart(uri, contentType);
           if (package == null)
             break;
@@ -879,7 +883,7 @@ namespace OOXML_WPD_LIB
                 unit = eLenUnits.px;
                 strvalue = strvalue.Substring(0, strvalue.Length - 2);
               }
-              double val = double.Parse(strvalue);
+              double val = double.Parse(strvalue, System.Globalization.CultureInfo.InvariantCulture);
               double emu = 0;
               if (_UnitConversionOfLength(unit, val, eLenUnits.emu, ref emu) != 1)
               {
@@ -937,7 +941,7 @@ namespace OOXML_WPD_LIB
                   {
                     break;
                   }
-                  addstring = styleandvalue[i] + dst.ToString() + "cm";
+                  addstring = styleandvalue[i] + dst.ToString(System.Globalization.CultureInfo.InvariantCulture) + "cm";
                 }
                 else if (strvalue.EndsWith("mm", StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -945,7 +949,7 @@ namespace OOXML_WPD_LIB
                   {
                     break;
                   }
-                  addstring = styleandvalue[i] + dst.ToString() + "mm";
+                  addstring = styleandvalue[i] + dst.ToString(System.Globalization.CultureInfo.InvariantCulture) + "mm";
                 }
                 else if (strvalue.EndsWith("in", StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -953,7 +957,7 @@ namespace OOXML_WPD_LIB
                   {
                     break;
                   }
-                  addstring = styleandvalue[i] + dst.ToString() + "in";
+                  addstring = styleandvalue[i] + dst.ToString(System.Globalization.CultureInfo.InvariantCulture) + "in";
                 }
                 else if (strvalue.EndsWith("pt", StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -961,7 +965,7 @@ namespace OOXML_WPD_LIB
                   {
                     break;
                   }
-                  addstring = styleandvalue[i] + dst.ToString() + "pt";
+                  addstring = styleandvalue[i] + dst.ToString(System.Globalization.CultureInfo.InvariantCulture) + "pt";
                 }
                 else if (strvalue.EndsWith("px", StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -969,7 +973,7 @@ namespace OOXML_WPD_LIB
                   {
                     break;
                   }
-                  addstring = styleandvalue[i] + dst.ToString() + "px";
+                  addstring = styleandvalue[i] + dst.ToString(System.Globalization.CultureInfo.InvariantCulture) + "px";
                 }
                 else
                 {
@@ -977,7 +981,7 @@ namespace OOXML_WPD_LIB
                   {
                     break;
                   }
-                  addstring = styleandvalue[i] + dst.ToString();
+                  addstring = styleandvalue[i] + dst.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 break;
               }
@@ -989,10 +993,10 @@ namespace OOXML_WPD_LIB
               double dst_offset = 0.0d;
               if (_UnitConversionOfLength(eLenUnits.emu, offset[0], eLenUnits.px, ref dst_offset) == 1)
               {
-                offsetstr = styleandvalue[0] + dst_offset.ToString() + ";";
+                offsetstr = styleandvalue[0] + dst_offset.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";";
                 if (_UnitConversionOfLength(eLenUnits.emu, offset[1], eLenUnits.px, ref dst_offset) == 1)
                 {
-                  offsetstr += styleandvalue[1] + dst_offset.ToString() + ";";
+                  offsetstr += styleandvalue[1] + dst_offset.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";";
                 }
               }
               stylestr += offsetstr + ";";
@@ -1742,14 +1746,14 @@ namespace OOXML_WPD_LIB
         // アスペクト比が変わっても画像の左上隅の位置変更
         Int64 offset = 0;
         OutoffsetX = rect[0 /*scx*/];
-        if (anchor.HorizontalPosition != null)
+        if (anchor.HorizontalPosition?.PositionOffset != null)
         {
           offset = Int64.Parse(anchor.HorizontalPosition.PositionOffset.Text) + (Int64)System.Math.Truncate(OutoffsetX);
           anchor.HorizontalPosition.PositionOffset.Text = offset.ToString();
           OutoffsetX = offset;
         }
         OutoffsetY = rect[1 /*scy*/];
-        if (anchor.VerticalPosition != null)
+        if (anchor.VerticalPosition?.PositionOffset != null)
         {
           offset = Int64.Parse(anchor.VerticalPosition.PositionOffset.Text) + (Int64)System.Math.Truncate(OutoffsetY);
           anchor.VerticalPosition.PositionOffset.Text = offset.ToString();
