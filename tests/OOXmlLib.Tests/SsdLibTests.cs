@@ -56,6 +56,12 @@ public class SsdLibTests
         Assert.Equal(before, File.ReadAllBytes(path));
 
         Assert.Equal(0, lib.Open(Path.Combine(dir, "missing.xlsx"), true));
+
+        // Create closes the workbook still open
+        Assert.Equal(1, lib.Open(path, true));
+        Assert.Equal(1, lib.Create(Path.Combine(dir, "next.xlsx")));
+        File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        lib.Close();
     }
 
     [Fact]
@@ -125,13 +131,17 @@ public class SsdLibTests
         Assert.Equal("text", Value(lib, 1, 1));
         Assert.Equal("2.5", Value(lib, 2, 1));
         Assert.Equal(1, lib.AppendWorkSheet("Copy", "Data"));
+        Assert.Equal(1, lib.AppendWorkSheet("", ""));   // the current sheet, under its own name
+        lib.GetCurrentWorkSeetName(ref name);
+        Assert.Equal("Copy(2)(2)", name);
+        Assert.Equal("text", Value(lib, 1, 1));
         Save(lib);
 
         using (var doc = SpreadsheetDocument.Open(path, false))
         {
             var tables = doc.WorkbookPart.WorksheetParts.SelectMany(w => w.TableDefinitionParts).Select(t => t.Table).ToList();
-            Assert.Equal(3, tables.Select(t => t.Id.Value).Distinct().Count());
-            Assert.Equal(3, tables.Select(t => t.DisplayName.Value).Distinct().Count());
+            Assert.Equal(4, tables.Select(t => t.Id.Value).Distinct().Count());
+            Assert.Equal(4, tables.Select(t => t.DisplayName.Value).Distinct().Count());
             Assert.All(tables, t => Assert.True(char.IsLetter(t.DisplayName.Value[0]) && t.Name.Value == t.DisplayName.Value));
         }
     }
@@ -165,6 +175,22 @@ public class SsdLibTests
         Assert.Equal(1, type);
         Assert.Equal("FF00FF00", back);
         lib.Close();
+
+        string src = Path.Combine(dir, "src.xlsx");
+        using (var doc = SpreadsheetDocument.Open(src, true))
+        {
+            var styles = doc.WorkbookPart.WorkbookStylesPart.Stylesheet;
+            styles.Fills.Append(new S.Fill(new S.GradientFill(new S.GradientStop(new S.Color { Rgb = "FF0000FF" }) { Position = 0D })));
+            styles.CellFormats.Append(new S.CellFormat { FillId = (uint)styles.Fills.Count() - 1, ApplyFill = true });
+            var sheet = doc.WorkbookPart.WorksheetParts.First(w => w.Worksheet.Descendants<S.Cell>().Any());
+            sheet.Worksheet.Descendants<S.Row>().First().Append(new S.Cell { CellReference = "C1", StyleIndex = (uint)styles.CellFormats.Count() - 1 });
+        }
+        lib.Open(src, true);
+        Assert.Equal(1, lib.AppendWorkSheetToFile(other, "", "Data"));
+        Assert.Equal(1, lib.AppendWorkSheetToFile(other, "", "Data"));
+        lib.Close();
+        using (var doc = SpreadsheetDocument.Open(other, false))
+            Assert.Single(doc.WorkbookPart.WorkbookStylesPart.Stylesheet.Fills.Elements<S.Fill>(), f => f.GradientFill != null);
     }
 
     [Fact]
@@ -202,6 +228,19 @@ public class SsdLibTests
             var format = doc.WorkbookPart.WorkbookStylesPart.Stylesheet.CellFormats.Elements<S.CellFormat>().ElementAt((int)cell.StyleIndex.Value);
             Assert.True(format.Alignment.WrapText.Value);
         }
+
+        using (var doc = SpreadsheetDocument.Open(path, true))
+        {
+            var table = doc.WorkbookPart.SharedStringTablePart.SharedStringTable;
+            table.Append(new S.SharedStringItem());
+            doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<S.Row>().First().Append(new S.Cell
+                { CellReference = "C1", DataType = S.CellValues.SharedString, CellValue = new S.CellValue((table.Count() - 1).ToString()) });
+        }
+        lib.Open(path, false);
+        string empty = "x"; int valueType = 0;
+        Assert.Equal(0, lib.GetStringValue(3, 1, 0, 0, ref empty, ref valueType));
+        Assert.Equal("", empty);
+        lib.Close();
     }
 
     [Fact]
@@ -277,6 +316,9 @@ public class SsdLibTests
             Assert.Equal(cases[i][2], Value(lib, 1, i + 2, 1));
         }
         Assert.Equal("2.5", Value(lib, 2, 1, 1));
+        lib.SetValue(2, 2, @"\\server\share", 0, -1);
+        lib.SetNumberFormat(2, 2, 49);
+        Assert.Equal(@"\\server\share", Value(lib, 2, 2, 1));
         Assert.Equal(0, lib.SetNumberFormat(1, 2, -1));
         lib.Close();
     }
@@ -323,7 +365,7 @@ public class SsdLibTests
         lib.Close();
     }
 
-    // Font, border and fill colours given by index, read back as RGB: default palette, the workbook's own, then a theme colour.
+    // Font, border and fill colours given by index, read back as RGB: default palette, the workbook's own, a theme colour, then ARGB with a tint.
     [Fact]
     public void X7_X8_X10_IndexedAndThemeColours()
     {
@@ -333,16 +375,17 @@ public class SsdLibTests
         lib.SetBorder(1, 1, 12, "FF000000", 0, "", 0, "", 0, "", 0, "", 0, "");
         lib.SetFill(1, 1, 1, "FF000000");
         Save(lib);
-        for (int pass = 0; pass < 3; pass++)
+        for (int pass = 0; pass < 4; pass++)
         {
             using (var doc = SpreadsheetDocument.Open(path, true))
             {
                 var styles = doc.WorkbookPart.WorkbookStylesPart.Stylesheet;
-                foreach (var c in styles.Descendants<S.ColorType>().Where(c => c.Rgb != null || c.Indexed != null))
+                foreach (var c in styles.Descendants<S.ColorType>().Where(c => c.Rgb != null || c.Indexed != null || (pass == 3 && c.Theme != null)))
                 {
-                    c.Rgb = null;
+                    c.Rgb = pass < 3 ? null : (HexBinaryValue)"FF336699";
                     c.Indexed = pass < 2 ? (UInt32Value)10U : null;
-                    c.Theme = pass < 2 ? null : (UInt32Value)2U;   // lt2, the scheme's fourth colour
+                    c.Theme = pass == 2 ? (UInt32Value)2U : null;   // lt2, the scheme's fourth colour
+                    c.Tint = pass < 3 ? null : (DoubleValue)(-0.5);
                 }
                 if (pass == 2)
                 {
@@ -360,7 +403,7 @@ public class SsdLibTests
                 }
                 styles.Save();
             }
-            string expected = new[] { "FFFF0000", "FF00000A", "444444" }[pass];
+            string expected = new[] { "FFFF0000", "FF00000A", "444444", "1A334D" }[pass];
             Assert.Equal(1, lib.Open(path, false));
             string name = "", color = ""; double size = 0; bool bold = false, italic = false;
             lib.GetFont(1, 1, ref name, ref size, ref color, ref bold, ref italic);
@@ -435,6 +478,12 @@ public class SsdLibTests
         Save(lib);
         AddFormula(path, "C1", "A1*B1+$B$1");
         AddFormula(path, "C3", "SUM(B1:B3)*$B$3+LOG10(B3)+Data2!B3+'Q1 Data'!B3");
+        using (var doc = SpreadsheetDocument.Open(path, true))
+        {
+            var sheet = doc.WorkbookPart.WorksheetParts.First().Worksheet;
+            sheet.InsertAfter(new S.Hyperlinks(new S.Hyperlink { Reference = "A1:B3", Location = "Data!A1" }, new S.Hyperlink { Reference = "A3:C30", Location = "Data!A1" }),
+                sheet.GetFirstChild<S.MergeCells>());
+        }
 
         lib.Open(path, true);
         Assert.Equal(1, OOXmlSsdLib.InsertRow(2, 1, 0));
@@ -450,6 +499,8 @@ public class SsdLibTests
         Assert.Equal("A1*B1+$B$1", Formula(path, "C1"));
         Assert.Equal("A2*B2+$B$1", Formula(path, "C2"));
         Assert.Equal("SUM(B1:B4)*$B$4+LOG10(B4)+Data2!B4+'Q1 Data'!B4", Formula(path, "C4"));
+        using (var doc = SpreadsheetDocument.Open(path, false))
+            Assert.Equal(new[] { "A1:B4", "A4:C31" }, doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<S.Hyperlink>().Select(h => h.Reference.Value));
     }
 
     [Fact]
@@ -541,13 +592,15 @@ public class SsdLibTests
                         new DocumentFormat.OpenXml.Drawing.Spreadsheet.NonVisualPictureProperties(
                             new DocumentFormat.OpenXml.Drawing.Spreadsheet.NonVisualDrawingProperties { Id = 2U, Name = "Logo" },
                             new DocumentFormat.OpenXml.Drawing.Spreadsheet.NonVisualPictureDrawingProperties()),
-                        new DocumentFormat.OpenXml.Drawing.Spreadsheet.BlipFill(new DocumentFormat.OpenXml.Drawing.Blip { Embed = drawings.GetIdOfPart(image) }),
-                        new DocumentFormat.OpenXml.Drawing.Spreadsheet.ShapeProperties()),
+                        new DocumentFormat.OpenXml.Drawing.Spreadsheet.BlipFill(new DocumentFormat.OpenXml.Drawing.Blip { Embed = drawings.GetIdOfPart(image) })),
                     new DocumentFormat.OpenXml.Drawing.Spreadsheet.ClientData()));
+            var chart = doc.WorkbookPart.AddNewPart<ChartsheetPart>();
+            chart.Chartsheet = new S.Chartsheet();
+            doc.WorkbookPart.Workbook.Sheets.Append(new S.Sheet { Name = "Chart", SheetId = 9U, Id = doc.WorkbookPart.GetIdOfPart(chart) });
         }
 
         var lib = new OOXmlSsdLib();
-        lib.Open(path, true);
+        Assert.Equal(1, lib.Open(path, true));
         Assert.Equal(1, OOXmlSsdLib.GetImageCount());
         Assert.Equal(0, OOXmlSsdLib.SubstitutionOfImage("Logo", img, 0, 2));
         Assert.Equal(0, OOXmlSsdLib.SubstitutionOfImage("Nobody", img, 1, 2));
@@ -565,6 +618,8 @@ public class SsdLibTests
                 Assert.Equal(File.ReadAllBytes(img), ms.ToArray());
             }
             Assert.Single(drawings.ImageParts);
+            var size = drawings.WorksheetDrawing.Descendants<DocumentFormat.OpenXml.Drawing.Spreadsheet.Picture>().Single().ShapeProperties.Transform2D.Extents;
+            Assert.Equal(new[] { 285750L, 190500L }, new[] { size.Cx.Value, size.Cy.Value });
         }
     }
 

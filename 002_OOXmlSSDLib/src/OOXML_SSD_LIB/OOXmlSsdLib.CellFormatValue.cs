@@ -32,7 +32,7 @@ namespace OOXML_SSD_LIB
                 return rtn;
             }
             foreach (SSD::Sheet sheet in sheets) {
-                WorksheetPart worksheetPart = (WorksheetPart)documents[m_curtDocID].workbookPart.GetPartById(sheet.Id);
+                WorksheetPart worksheetPart = documents[m_curtDocID].workbookPart.GetPartById(sheet.Id) as WorksheetPart;
                 if (worksheetPart == null) {
                     continue;
                 }
@@ -123,7 +123,7 @@ namespace OOXML_SSD_LIB
                     SharedStringTable.ElementAt(Int32.Parse(strTextValue));
                 
                 if (!item.HasChildren) {
-                    strTextValue = item.FirstChild.InnerText;
+                    strTextValue = item.InnerText;
                 }else {
                     StringBuilder text = new StringBuilder();
                     System.Collections.Generic.IEnumerable<DocumentFormat.OpenXml.OpenXmlElement> items = item.ChildElements;
@@ -639,6 +639,7 @@ namespace OOXML_SSD_LIB
                                             break;
                                         index = format.IndexOf("\\", valueL + 1);
                                         if (valueL + 1 == index) {
+                                            tmp = tmp + format.Substring(fIdx, index + 1 - fIdx);
                                             fIdx = index + 1;
                                         }else {
                                             tmp = tmp + format.Substring(fIdx, valueL - fIdx);

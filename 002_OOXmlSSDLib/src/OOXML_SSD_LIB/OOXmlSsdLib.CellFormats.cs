@@ -296,7 +296,7 @@ namespace OOXML_SSD_LIB
                     Fill xF = fs.Elements<Fill>().ElementAt(i);
                     if (xF.GradientFill != null && inFill.GradientFill != null)
                     {
-                        if (!xF.GradientFill.Type.Value.Equals(inFill.GradientFill.Type.Value))
+                        if (!(xF.GradientFill.Type?.Value ?? GradientValues.Linear).Equals(inFill.GradientFill.Type?.Value ?? GradientValues.Linear))
                         {
                             continue;
                         }
@@ -400,6 +400,11 @@ namespace OOXML_SSD_LIB
                             }
                         }
                         if (!chk_flg[0] || !chk_flg[1]) continue;
+                        ret = i;
+                        break;
+                    }
+                    else if (xF.PatternFill == inFill.PatternFill)
+                    {
                         ret = i;
                         break;
                     }

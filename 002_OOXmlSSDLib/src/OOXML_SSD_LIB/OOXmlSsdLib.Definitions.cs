@@ -278,6 +278,9 @@ namespace OOXML_SSD_LIB {
 					}
 				}
 			}
+			objGraphic.Dispose();
+			objBitmap.Dispose();
+			objFont.Dispose();
 
 			return nRetVal;
 		}
@@ -356,7 +359,7 @@ namespace OOXML_SSD_LIB {
 					double[] iVal = new double[3];
 					for(int i=0;i<3;i++)
 					{
-						iVal[i] = Convert.ToInt32(strColor.Substring(i*2,2),16);
+						iVal[i] = Convert.ToInt32(strColor.Substring(strColor.Length-6+i*2,2),16);
 						if( dVal<0)
 						{
 							iVal[i] = iVal[i] * (1.0 + dVal);
@@ -466,7 +469,7 @@ namespace OOXML_SSD_LIB {
 					break;
 				}
 			}
-
+			fonts.Dispose();
 
 			return nRetVal;
 		}
@@ -474,11 +477,11 @@ namespace OOXML_SSD_LIB {
 		private static void _DebugWrite( string path, string text, bool type )
 		{
 			try{
-				StreamWriter objFile;
-				objFile = new StreamWriter( path, type, System.Text.Encoding.Default);
-				if( objFile != null ) {
-					objFile.Write( text );
-					objFile.Close();
+				using( StreamWriter objFile = new StreamWriter( path, type, System.Text.Encoding.Default) ) {
+					if( objFile != null ) {
+						objFile.Write( text );
+						objFile.Close();
+					}
 				}
 			} catch {
 				

@@ -137,6 +137,7 @@ namespace OOXML_SSD_LIB
                             presetGeometry.AdjustValueList = new DocumentFormat.OpenXml.Drawing.AdjustValueList();
                             pictureShapeProperties.Append(presetGeometry);
                             pictureShapeProperties.Append(new DocumentFormat.OpenXml.Drawing.NoFill());
+                            picture.ShapeProperties = pictureShapeProperties;
                         }
 
                         var transform2D = pictureShapeProperties.Transform2D;
@@ -632,7 +633,10 @@ namespace OOXML_SSD_LIB
                                             }
                                         }
 
-                                        description.Save(drawingsPart.GetStream());
+                                        using (System.IO.Stream partStream = drawingsPart.GetStream())
+                                        {
+                                            description.Save(partStream);
+                                        }
 
                                         nRes = 1;
                                         break;

@@ -87,7 +87,7 @@ namespace OOXML_SSD_LIB
             {
                 foreach (Hyperlink hyperlink in hyperlinks.Elements<Hyperlink>().ToList())
                 {
-                    var match = Regex.Match(hyperlink.Reference.Value, @"[0-9]+");
+                    var match = Regex.Match(hyperlink.Reference.Value, @"[0-9]+", RegexOptions.RightToLeft);   // the last row of a range
                     uint hyperlinkRowIndex = 0u;
                     if (match.Success && uint.TryParse(match.Value, out hyperlinkRowIndex) && hyperlinkRowIndex >= rowIndex)
                     {
@@ -99,12 +99,12 @@ namespace OOXML_SSD_LIB
                             }
                             else
                             {
-                                hyperlink.Reference.Value = hyperlink.Reference.Value.Replace(match.Value, (hyperlinkRowIndex - 1).ToString());
+                                hyperlink.Reference.Value = Regex.Replace(hyperlink.Reference.Value, @"[0-9]+", m => (uint.Parse(m.Value) > rowIndex ? uint.Parse(m.Value) - 1 : uint.Parse(m.Value)).ToString());
                             }
                         }
                         else
                         {
-                            hyperlink.Reference.Value = hyperlink.Reference.Value.Replace(match.Value, (hyperlinkRowIndex + 1).ToString());
+                            hyperlink.Reference.Value = Regex.Replace(hyperlink.Reference.Value, @"[0-9]+", m => (uint.Parse(m.Value) >= rowIndex ? uint.Parse(m.Value) + 1 : uint.Parse(m.Value)).ToString());
                         }
                     }
                 }

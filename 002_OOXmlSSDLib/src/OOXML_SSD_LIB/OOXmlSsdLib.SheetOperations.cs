@@ -148,7 +148,7 @@ namespace OOXML_SSD_LIB
 
                                                 for (int cnt = 0; cnt < 3; cnt++)
                                                 {
-                                                    tint_calc[cnt] = Convert.ToInt32(pCol[nCnt].Substring((cnt * 2), 2), 16);
+                                                    tint_calc[cnt] = Convert.ToInt32(pCol[nCnt].Substring(pCol[nCnt].Length - 6 + (cnt * 2), 2), 16);
 
                                                     if (tint < 0)
                                                     {

@@ -46,14 +46,16 @@ namespace OOXML_SSD_LIB
           srcWSP = documents[m_curtDocID].worksheetPart;
         }
 
-        SpreadsheetDocument ssDoc = SpreadsheetDocument.Create(new MemoryStream(), documents[m_curtDocID].Document.DocumentType);
+        WorksheetPart newWorksheetPart;
+        using (SpreadsheetDocument ssDoc = SpreadsheetDocument.Create(new MemoryStream(), documents[m_curtDocID].Document.DocumentType))
+        {
+          WorkbookPart tempWorkbookPart = ssDoc.AddWorkbookPart();
 
-        WorkbookPart tempWorkbookPart = ssDoc.AddWorkbookPart();
+          WorksheetPart cloneWSP = tempWorkbookPart.AddPart<WorksheetPart>(srcWSP);
 
-        WorksheetPart cloneWSP = tempWorkbookPart.AddPart<WorksheetPart>(srcWSP);
-
-        m_curtDocID = 1;
-        WorksheetPart newWorksheetPart = documents[m_curtDocID].workbookPart.AddPart<WorksheetPart>(cloneWSP);
+          m_curtDocID = 1;
+          newWorksheetPart = documents[m_curtDocID].workbookPart.AddPart<WorksheetPart>(cloneWSP);
+        }
         #endregion copy wrksheet
 
         #region Fixup TablePart
@@ -580,7 +582,7 @@ namespace OOXML_SSD_LIB
 
       foreach (Sheet sh in documents[m_curtDocID].workbookPart.Workbook.Descendants<Sheet>())
       {
-        WorksheetPart targetSheetPart = (WorksheetPart)documents[m_curtDocID].workbookPart.GetPartById(sh.Id);
+        WorksheetPart targetSheetPart = documents[m_curtDocID].workbookPart.GetPartById(sh.Id) as WorksheetPart;
         if (targetSheetPart != null)
         {
           SheetViews oSVs = targetSheetPart.Worksheet.SheetViews;

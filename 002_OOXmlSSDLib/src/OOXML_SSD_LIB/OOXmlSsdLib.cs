@@ -59,6 +59,10 @@ namespace OOXML_SSD_LIB
         public int Create(string filepath, string strSheetName)
         {
             int r = 0;
+            if (documents[m_curtDocID].Document != null)
+            {
+                this.Close();
+            }
             // Create a spreadsheet document by supplying the filepath;
             // by default, AutoSave = true, Editable = true, and Type = xlsx.
             documents[m_curtDocID].Document = SpreadsheetDocument.Create(filepath, SpreadsheetDocumentType.Workbook);
@@ -443,15 +447,18 @@ namespace OOXML_SSD_LIB
                     srcWorksheetPart = documents[m_curtDocID].worksheetPart;
                 }
 
-                MemoryStream streem = new MemoryStream();
+                WorksheetPart importedWorksheetPart;
+                using (MemoryStream streem = new MemoryStream())
                 // Create a spreadsheet package in the memory stream
-                SpreadsheetDocument newDoc = SpreadsheetDocument.Create(streem, documents[m_curtDocID].Document.DocumentType);
-                WorkbookPart newWorkbookPart = newDoc.AddWorkbookPart();
+                using (SpreadsheetDocument newDoc = SpreadsheetDocument.Create(streem, documents[m_curtDocID].Document.DocumentType))
+                {
+                    WorkbookPart newWorkbookPart = newDoc.AddWorkbookPart();
 
-                // Import the worksheet part into the new package
-                WorksheetPart newWorksheetPart = newWorkbookPart.AddPart(srcWorksheetPart);
+                    // Import the worksheet part into the new package
+                    WorksheetPart newWorksheetPart = newWorkbookPart.AddPart(srcWorksheetPart);
 
-                WorksheetPart importedWorksheetPart = documents[m_curtDocID].workbookPart.AddPart(newWorksheetPart);
+                    importedWorksheetPart = documents[m_curtDocID].workbookPart.AddPart(newWorksheetPart);
+                }
 
                 // If the worksheet has any table parts, update the relationship IDs named in 
                 // the table parts so that they refer to the tables that were imported.
@@ -476,9 +483,7 @@ namespace OOXML_SSD_LIB
                     }
                     else
                     {
-                        m_curtDocID = 0;
                         this.GetCurrentWorkSeetName(ref workSheetName);
-                        m_curtDocID = 1;
                     }
                 }
                 if (sheets.Elements<x.Sheet>().Count() > 0)
